@@ -1,0 +1,129 @@
+using System;
+using TaskScheduler;
+using System.Reflection;
+using System.IO;
+
+namespace HPOnlineBackupManager
+{
+    public static class ScheduledTaskUtils
+    {
+        public static void BackupScheduler(string strStartHour, string strStartMinute, string strStartMeridian)
+        {
+            ScheduledTasks stTask = new ScheduledTasks();
+            Task task = null;
+            DailyTrigger dailyTrigger = null;
+
+            try
+            {
+                task = stTask.OpenTask(BackupUtils.SchBackupTask);
+
+                if (task == null)
+                {
+                    string path = Assembly.GetExecutingAssembly().GetName().CodeBase;
+                    string fullAssemblyName = Path.GetDirectoryName(path) + "\\" + BackupUtils.SchBackupApp;
+
+                    string modifiedAssemblyName = fullAssemblyName.Substring(6);
+                    task = stTask.CreateTask(BackupUtils.SchBackupTask);
+                    task.ApplicationName = modifiedAssemblyName;
+                    task.Comment = BackupUtils.SchBackupTask;
+                }
+
+                dailyTrigger = CreateTriggerAsPerTime(dailyTrigger, strStartHour, strStartMinute, strStartMeridian);
+                task.Triggers.Add(dailyTrigger);
+                task.SetAccountInformation("", null);
+                task.Save();
+                task.Close();
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                stTask.Dispose();
+            }
+        }
+
+        public static bool ScheduledTaskExists(string taskName)
+        {
+            ScheduledTasks stTask = new ScheduledTasks();
+
+            try
+            {
+                string[] taskNamesArray = stTask.GetTaskNames();
+
+
+                foreach (string prog in taskNamesArray)
+                {
+
+                    if (string.Equals(taskName + ".job", prog, StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                stTask.Dispose();
+            }
+        }
+
+        public static void DeleteScheduler(string SchBackupTask)
+        {
+            ScheduledTasks stTask = new ScheduledTasks();
+            try
+            {
+                stTask.DeleteTask(SchBackupTask);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                stTask.Dispose();
+            }
+        }
+
+        public static DailyTrigger CreateTriggerAsPerTime(DailyTrigger dailyTrigger, string strStartHour, string strStartMinute, string strStartTimeMeridian)
+        {
+            if (strStartHour == "12" && strStartTimeMeridian.ToLower() == "am")
+            {
+                strStartHour = "00";
+            }
+
+            int startHour;
+            if (strStartTimeMeridian.ToLower() == "pm" && strStartHour != "12")
+            {
+                startHour = Convert.ToInt16(strStartHour) + 12;
+            }
+            else
+            {
+                startHour = Convert.ToInt16(strStartHour);
+            }
+            int startMinute = Convert.ToInt16(strStartMinute);
+
+            dailyTrigger = new DailyTrigger((short)startHour, (short)startMinute);
+            return dailyTrigger;
+        }
+        public static void StartScheduledTask(string taskName)
+        {
+            ScheduledTasks stTask = new ScheduledTasks();
+            Task task = null;
+
+            task = stTask.OpenTask(taskName);
+            if (task != null)
+            {
+                task.Save();
+                task.Run();
+                task.Close();
+            }
+            stTask.Dispose();
+        }
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.ServiceProcess;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Serialization.Formatters;
+using System.Xml;
+using System.Collections.Generic;
+
+using HPOnlineBackupManager;
+
+using AmazonS3Lib;
+using DrataNia;
+
+
+namespace HPOnlineBackupService
+{
+    public class BackupService : System.ServiceProcess.ServiceBase
+    {
+
+        private BackupServer backupServer;
+
+        private HpAppLog hpLog;
+
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components;
+
+        public BackupService()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            StartService();
+        }
+
+        void StartService()
+        {
+            try
+            {
+                backupServer = new BackupServer();
+                hpLog = new HpAppLog("MediaSmart Server Online Backup");
+                CreateConnection();
+                if (RegistryHelper.GetIntValue("OOBE", 0) == (int)Enum_OOBE_STATUS.OOBE_COMPLETED)
+                {
+                    CreateScheduledBackup();
+                    CheckForPendingScheduledBackup();
+                }
+                ACLUtils.EnableChangeOwner();
+            }
+            catch (Exception ex)
+            {
+                hpLog.Error(ex.Message);
+            }
+        }
+
+        protected override void OnStop()
+        {
+
+            StatusInfo info = new StatusInfo();
+            string str = Properties.Resources.connFailedMsg;
+            info.statusMessage = str;
+            info.progressMessage = str;
+            info.workStatus = (HPOnlineBackupManager.WorkStatus)Enum_Work_Status.WORK_STATUS_FAILED;
+            info.workType = (HPOnlineBackupManager.WorkType)Enum_Work_Type.WORK_TYPE_NONE;
+            backupServer.SendStatus(info);
+            hpLog.Info(str);
+
+            RemotingServices.Disconnect(this.backupServer);
+        }
+
+        public void CreateConnection()
+        {
+            try
+            {
+
+                initRemoting();
+
+                RemotingServices.Marshal(backupServer, "HPOnlineBackup.rem");
+
+            }
+            catch (Exception ex)
+            {
+                hpLog.Error(ex.Message);
+            }
+        }
+
+        void initRemoting()
+        {
+
+            string pathToExe = Assembly.GetExecutingAssembly().Location + ".config";
+
+            IDictionary props = new Hashtable();
+            XmlDocument doc = new XmlDocument();
+            doc.Load(pathToExe);
+            XmlNode channelNode = doc.SelectSingleNode("//channel");
+            props["portName"] = channelNode.Attributes["portName"].Value;
+            props["typeFilterLevel"] = "Full";
+
+            if (channelNode.Attributes["exclusiveAddressUse"] != null)
+            {
+                props["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value.ToString();
+            }
+
+            if (channelNode.Attributes["authorizedGroup"] != null && channelNode.Attributes["authorizedGroup"].Value.ToString() == "Everyone")
+            {
+                string groupName = BackupUtils.GetTranslationForUserEveryoneFromSID();
+                if (string.IsNullOrEmpty(groupName))
+                {
+                    hpLog.Error("Unable to get translation for group \"Everyone\"");
+                }
+                props["authorizedGroup"] = groupName;
+            }
+
+            BinaryServerFormatterSinkProvider serverProv = new BinaryServerFormatterSinkProvider();
+            serverProv.TypeFilterLevel = TypeFilterLevel.Full;
+            BinaryClientFormatterSinkProvider clientProv = new BinaryClientFormatterSinkProvider();
+
+            IpcChannel serverChannel = new IpcChannel(props, clientProv, serverProv);
+            ChannelServices.RegisterChannel(serverChannel, true);
+
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(IBackupServer), "HPOnlineBackup.rem", WellKnownObjectMode.Singleton);
+        }
+
+        private void CreateScheduledBackup()
+        {
+            BackupConfigSettings backupScheduler = new BackupConfigSettings();
+            backupScheduler.LoadSettings();
+
+            if (!string.IsNullOrEmpty(backupScheduler.EnableScheduleBackup.ToString()) && backupScheduler.EnableScheduleBackup)
+            {
+                if (!ScheduledTaskUtils.ScheduledTaskExists("IXVEVO Backup Scheduler"))
+                {
+                    string hr, min, ampm;
+
+                    hr = min = ampm = string.Empty;
+
+                    if (!string.IsNullOrEmpty(backupScheduler.ScheduleStartTime))
+                    {
+                        string[] tempTime = backupScheduler.ScheduleStartTime.Split(":".ToCharArray());
+
+                        if (tempTime.Length > 0)
+                        {
+                            hr = tempTime[0];
+                        }
+                        if (tempTime.Length > 1)
+                        {
+
+                            string[] tempTime1 = tempTime[1].Split(" ".ToCharArray());
+                            if (tempTime1.Length > 1)
+                            {
+                                min = tempTime1[0];
+                                ampm = tempTime1[1];
+                            }
+                        }
+                    }
+
+                    if (!string.IsNullOrEmpty(hr) && !string.IsNullOrEmpty(min) && !string.IsNullOrEmpty(ampm))
+                    {
+                        ScheduledTaskUtils.BackupScheduler(hr, min, ampm);
+                    }
+                }
+            }
+
+        }
+
+        public void CheckForPendingScheduledBackup()
+        {
+            WorkStatusLog workStatus = new WorkStatusLog();
+            workStatus.LoadStatusInfo();
+
+            if (workStatus.ScheduledBackupStatus.Equals(Properties.Resources.pending, StringComparison.InvariantCultureIgnoreCase))
+            {
+                StartScheduledBackup();
+            }
+        }
+
+        private void StartScheduledBackup()
+        {
+            BackupConfigSettings backupScheduler = new BackupConfigSettings();
+            backupScheduler.LoadSettings();
+
+            if (!string.IsNullOrEmpty(backupScheduler.ScheduleEndTime.Trim()) && !string.IsNullOrEmpty(backupScheduler.ScheduleStartTime.Trim()))
+            {
+                DateTime scheduleStartDate = Convert.ToDateTime(backupScheduler.ScheduleStartTime.Trim());
+                DateTime scheduleEndDate = Convert.ToDateTime(backupScheduler.ScheduleEndTime.Trim());
+
+                if (scheduleStartDate > scheduleEndDate)
+                {
+                    scheduleEndDate = scheduleEndDate.AddDays(1);
+                }
+
+                if (DateTime.Now > scheduleStartDate && DateTime.Now <= scheduleEndDate)
+                {
+                    ScheduledTaskUtils.StartScheduledTask("IXVEVO Backup Scheduler");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+                components.Dispose();
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.ServiceName = "Service1";
+        }
+
+        #endregion
+
+    }
+}
