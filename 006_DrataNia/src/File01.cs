@@ -1,6 +1,5 @@
 using System;
 using System.ServiceProcess;
-using NetFwTypeLib; //Firewall API (Windows Vista and higher uses Windows Firewall API)
 
 namespace DrataNia
 {
@@ -9,6 +8,15 @@ namespace DrataNia
   /// This carries no arguments, so handlers must re-read whatever settings they need.
   /// </summary>
   public delegate void ConfigChangedDelegate();
+  #endregion
+
+  #region Class Definitions
+  /// <summary>
+  /// Passed to an IConfigChangeListener when the configuration changes.
+  /// </summary>
+  public class ConfigChangeEvent
+  {
+  }
   #endregion
 
   #region Interface Definitions
