@@ -32,6 +32,7 @@ namespace AmazonS3Lib
 
         private const string HeaderEtag = "ETag";
         private const string AmazonS3Url = "s3.amazonaws.com:443";
+        private const string EndpointVariable = "S3_ENDPOINT";
         private const string HttpGet = "GET";
         private const string HttpPut = "PUT";
         private const string HttpDelete = "DELETE";
@@ -1190,7 +1191,13 @@ namespace AmazonS3Lib
         private string CreateURL(string bucket, string key, SortedList query)
         {
             StringBuilder uri;
-            if (!string.IsNullOrEmpty(bucket))
+            string endpoint = Environment.GetEnvironmentVariable(EndpointVariable);
+            if (!string.IsNullOrEmpty(endpoint))
+            {
+                // Another S3 endpoint (e.g. http://127.0.0.1:4568): path-style, the bucket goes into the path.
+                uri = new StringBuilder(endpoint.TrimEnd('/') + "/" + (string.IsNullOrEmpty(bucket) ? "" : bucket + "/"));
+            }
+            else if (!string.IsNullOrEmpty(bucket))
             {
                 uri = new StringBuilder("https://" + bucket + "." + AmazonS3Url + "/");
             }
@@ -1506,17 +1513,4 @@ namespace AmazonS3Lib
                 "AWS " + awsAccessKeyId + ":" + encodedCanonical);
         }
     }
-    #region NetworkException
-    /// <summary>
-	/// This exception is thrown when there's a problem connecting to Amazon.
-	/// </summary>
-	public class NetworkException : Exception
-    {
-        public NetworkException(string message)
-            : base(message)
-        {
-
-        }
-    }
-    #endregion NetworkException
 }

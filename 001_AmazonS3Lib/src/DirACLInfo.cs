@@ -81,7 +81,8 @@ namespace AmazonS3Lib
         {
             // The security descriptor is read before the name check, so a missing directory throws
             // even when the name is empty.
-            DirectorySecurity directoryAcl = dirInfo.GetAccessControl();
+            DirectorySecurity directoryAcl = GetAccessControl();
+            if (directoryAcl == null) return;
             // A null or empty name leaves the owner unchanged.
             if (!string.IsNullOrEmpty(userName))
             {
@@ -121,7 +122,7 @@ namespace AmazonS3Lib
 
                 strOwner = ACLUtils.GetUserName(owner.Value);
              }
-            catch (IdentityNotMappedException ex)
+            catch (Exception ex) when (ex is IdentityNotMappedException || ex is PlatformNotSupportedException)
             {
                  hpLog.Error(ex.Message);
             }
@@ -140,7 +141,8 @@ namespace AmazonS3Lib
         /// <returns>All acl information string, the seperator is ';'</returns>
         public string GetAcLInfo(bool includeInherited)
         {
-            DirectorySecurity directoryAcl = dirInfo.GetAccessControl(); 
+            DirectorySecurity directoryAcl = GetAccessControl();
+            if (directoryAcl == null) return string.Empty;
             // Explicit rules are always included, inherited ones only on request, and each
             // identity comes back as an account name rather than a SID.
             AuthorizationRuleCollection rulecol = directoryAcl.GetAccessRules( true,includeInherited,typeof(NTAccount) );
@@ -209,7 +211,8 @@ namespace AmazonS3Lib
             // Rules are merged into the current descriptor. Accounts not named in the string keep
             // their rules, and SetAccessRule replaces existing rules of the same account and
             // access type rather than adding to them.
-            DirectorySecurity acl = dirInfo.GetAccessControl();
+            DirectorySecurity acl = GetAccessControl();
+            if (acl == null) return;
 
             // Null or empty input writes nothing.
             if (string.IsNullOrEmpty (aclInfo))
@@ -358,6 +361,25 @@ namespace AmazonS3Lib
                 }
             }
             disposed = true;
+        }
+        #endregion
+
+        #region private method
+        /// <summary>
+        /// Reads the security descriptor. Where the platform has no ACLs this is logged, as for an
+        /// account that can't be mapped, and null is returned: owner and rules stay as they are.
+        /// </summary>
+        private DirectorySecurity GetAccessControl()
+        {
+            try
+            {
+                return dirInfo.GetAccessControl();
+            }
+            catch (PlatformNotSupportedException ex)
+            {
+                hpLog.Error(ex.Message);
+                return null;
+            }
         }
         #endregion
 

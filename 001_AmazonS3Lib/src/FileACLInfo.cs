@@ -81,7 +81,8 @@ namespace AmazonS3Lib
         {
             // The descriptor is read before the name check, so a missing file throws even when the
             // name is empty.
-            FileSecurity fileAcl = fileInfo.GetAccessControl();
+            FileSecurity fileAcl = GetAccessControl();
+            if (fileAcl == null) return;
 
             if (!string.IsNullOrEmpty(userName))
             {
@@ -121,7 +122,7 @@ namespace AmazonS3Lib
 
                 strOwner = ACLUtils.GetUserName(owner.Value);
              }
-            catch (IdentityNotMappedException ex)
+            catch (Exception ex) when (ex is IdentityNotMappedException || ex is PlatformNotSupportedException)
             {
                 hpLog.Error(ex.Message);
             }
@@ -140,7 +141,8 @@ namespace AmazonS3Lib
         /// <returns>All acl information string, the seperator is ';'</returns>
         public string GetAcLInfo(bool includeInherited)
         {
-            FileSecurity fileAcl = fileInfo.GetAccessControl();
+            FileSecurity fileAcl = GetAccessControl();
+            if (fileAcl == null) return string.Empty;
             // Explicit rules are always included, inherited ones only on request, with identities
             // as account names.
             AuthorizationRuleCollection rulecol = fileAcl.GetAccessRules(true, includeInherited, typeof(NTAccount));
@@ -203,7 +205,8 @@ namespace AmazonS3Lib
         {
             // Rules are merged into the current descriptor; SetAccessRule replaces rules of the
             // same account and access type, and other accounts keep theirs.
-            FileSecurity acl = fileInfo.GetAccessControl();
+            FileSecurity acl = GetAccessControl();
+            if (acl == null) return;
 
             // Null or empty input writes nothing.
             if (string.IsNullOrEmpty(aclInfo))
@@ -323,6 +326,25 @@ namespace AmazonS3Lib
                 }
             }
             disposed = true;
+        }
+        #endregion
+
+        #region private method
+        /// <summary>
+        /// Reads the security descriptor. Where the platform has no ACLs this is logged, as for an
+        /// account that can't be mapped, and null is returned: owner and rules stay as they are.
+        /// </summary>
+        private FileSecurity GetAccessControl()
+        {
+            try
+            {
+                return fileInfo.GetAccessControl();
+            }
+            catch (PlatformNotSupportedException ex)
+            {
+                hpLog.Error(ex.Message);
+                return null;
+            }
         }
         #endregion
 
