@@ -22,7 +22,7 @@ namespace HPOnlineBackupManager
     {
         #region Public Variables
         public const string HpOnlineBackup = "HPOnlineBackup";
-        public const string Ddrive = "D:";
+        public static readonly string Ddrive = (Environment.GetEnvironmentVariable("HOMESERVER_ROOT") ?? "D:").TrimEnd('/', '\\');
         private const string hpmssHyphen = "hpmss-";
         private const string hyphen = "-";
         private const string hexaFormat = "x2";
@@ -80,7 +80,7 @@ namespace HPOnlineBackupManager
         #endregion  
         #region WorkStatus info
 
-        public static void UpdateLastWorkStatus(StatusInfo stausInfo, WorkStatusLog lastWorkStatus)
+        public static void UpdateLastWorkStatus(this StatusInfo stausInfo, WorkStatusLog lastWorkStatus)
         {
             stausInfo.lastBackupTime = lastWorkStatus.LastBackupTime;
             stausInfo.lastRestoreTime = lastWorkStatus.LastRestoreTime;
@@ -92,7 +92,7 @@ namespace HPOnlineBackupManager
             stausInfo.lastRestoreStatus = lastWorkStatus.LastRestoreStatus;
         }
 
-        public static void UpdateCurrentStatus(StatusInfo stausInfo,
+        public static void UpdateCurrentStatus(this StatusInfo stausInfo,
             string processMessage,
             string statusMessage,
             WorkType workType,
@@ -446,7 +446,7 @@ namespace HPOnlineBackupManager
                 // Creating the IpcServerChannel with properties and providers
                 IpcChannel ipcChannel = new IpcChannel(serverPropsAndSettings, clientProvider, baseServerProvider);
                 // Register the server channel.
-                ChannelServices.RegisterChannel(ipcChannel, true);
+                ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
             }
             catch (System.Exception )
             {

@@ -19,10 +19,10 @@ namespace HPOnlineBackupManager
 
                 if (task == null)
                 {
-                    string path = Assembly.GetExecutingAssembly().GetName().CodeBase;
+                    string path = Assembly.GetExecutingAssembly().Location;
                     string fullAssemblyName = Path.GetDirectoryName(path) + "\\" + BackupUtils.SchBackupApp;
 
-                    string modifiedAssemblyName = fullAssemblyName.Substring(6);
+                    string modifiedAssemblyName = fullAssemblyName;
                     task = stTask.CreateTask(BackupUtils.SchBackupTask);
                     task.ApplicationName = modifiedAssemblyName;
                     task.Comment = BackupUtils.SchBackupTask;
