@@ -14,6 +14,8 @@ using TaskScheduler;
 using Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtender.Properties;
 namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtender
 {
+	public delegate void UpdateOnConfigure(bool enable);
+	public delegate void ChangedBucketChangedStatus();
 	public class HomeServerSettingsExtender : UserControl, ISettingsTab, IConsoleTab
 	{
 		public static Guid GUID = new Guid("{A99FEB96-A120-44af-9972-3CB942F521A0}");
@@ -1347,9 +1349,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				task = scheduledTasks.OpenTask("IXVEVO Backup Scheduler");
 				if (task == null)
 				{
-					string name = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+					string name = System.Reflection.Assembly.GetExecutingAssembly().Location;
 					string text2 = Path.GetDirectoryName(name) + "\\HPBackupSchedulingManager.exe";
-					string applicationName = text2.Substring(6);
+					string applicationName = text2;
 					task = scheduledTasks.CreateTask("IXVEVO Backup Scheduler");
 					task.ApplicationName = applicationName;
 					task.Comment = "IXVEVO Backup Scheduler";
