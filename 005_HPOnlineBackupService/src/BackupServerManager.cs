@@ -469,6 +469,7 @@ namespace HPOnlineBackupService
 
 					if (key.GetValue(Properties.Resources.streamingActive) != null)
 						streaming = Convert.ToInt32(key.GetValue(Properties.Resources.streamingActive));
+					key.Close();
 
 					// Streaming or another backup flag always pauses. The network flag pauses only
 					// before the upload loop sets taskInProgress, so network activity does not
@@ -1452,9 +1453,9 @@ namespace HPOnlineBackupService
 					lastBackupSize += size;
 				}
 
-				// The path is split on backslashes. Index 2 is the share, or the user when the
+				// The path's key is split on slashes. Index 2 is the share, or the user when the
 				// share is the users folder. Folders pass a size of 0.
-				string[] arrKeyName = keyName.Split("\\".ToCharArray());
+				string[] arrKeyName = BackupUtils.GenerateKey(keyName).Split(BackupUtils.SlashSymbol.ToCharArray());
 
 				//If users folder, then find user to track user storage
 				if (arrKeyName.Length > 3 && arrKeyName[2].Equals(Properties.Resources.users, StringComparison.CurrentCultureIgnoreCase))

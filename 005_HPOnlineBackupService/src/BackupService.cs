@@ -123,9 +123,7 @@ namespace HPOnlineBackupService
             BinaryClientFormatterSinkProvider clientProv = new BinaryClientFormatterSinkProvider();
 
             IpcChannel serverChannel = new IpcChannel(props, clientProv, serverProv);
-            ChannelServices.RegisterChannel(serverChannel, true);
-
-            RemotingConfiguration.RegisterWellKnownServiceType(typeof(IBackupServer), "HPOnlineBackup.rem", WellKnownObjectMode.Singleton);
+            ChannelServices.RegisterChannel(serverChannel, (object)serverChannel is ISecurableChannel);
         }
 
         private void CreateScheduledBackup()

@@ -83,7 +83,7 @@ namespace HPOnlineBackupService
             this.serviceOnlineBackup.Description = "IXVEVO Online Backup Service";
             this.serviceOnlineBackup.ServiceName = "HPOnlineBackup";
             this.serviceOnlineBackup.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
-            this.serviceOnlineBackup.BeforeUninstall += new InstallEventHandler(serviceOnlineBackup_BeforeUninstall);
+            this.BeforeUninstall += new InstallEventHandler(serviceOnlineBackup_BeforeUninstall);
 
             // 
             // ProjectInstaller
