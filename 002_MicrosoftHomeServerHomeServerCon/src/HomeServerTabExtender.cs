@@ -256,6 +256,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         #region Backup Manager Events
         private void UpdateUI(StatusInfo statusInfo)
         {
+            // The service calls back on its own threads: the controls are set on the tab's thread.
+            if (InvokeRequired) { BeginInvoke(new UpdateUIwithStatusHandler(UpdateUI), statusInfo); return; }
             if (!isCriticalError)
             {
                 // While work runs, the progress bar is shown and Backup and Restore are locked.
@@ -470,6 +472,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
            
         private void UpdateProgressBar(int percentage, long estimatedTimeofCompletion, string filesTransferStatus)
         {
+            if (InvokeRequired) { BeginInvoke(new UpdateProgressHandler(UpdateProgressBar), percentage, estimatedTimeofCompletion, filesTransferStatus); return; }
             if (!isCriticalError)
             {
                 // ProgressBar.Value throws ArgumentOutOfRangeException outside Minimum..Maximum,
@@ -748,6 +751,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         /// </summary>
         private void UpdateStorageSummary(OnlineStorageList onlineStorageList)
         {
+            if (InvokeRequired) { BeginInvoke(new UpdateOnlineSummayListHandler(UpdateStorageSummary), onlineStorageList); return; }
             if (onlineStorageList != null)
                 if (!isCriticalError)
                 {

@@ -735,6 +735,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			//Collection to hold the missing users
 			string userSeperator = ",";
 			char trimChar = ',';
+			char pathSeparator = System.IO.Path.DirectorySeparatorChar;
 			string userFolder = Resources.users;
 			List<string> missingUsers = new List<string>();
 
@@ -747,12 +748,14 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			foreach (string filePath in selectedFiles)
 			{
 				string path = BackupUtils.GetFileName(filePath);
-				string[] folderList = path.Split("/".ToCharArray());
+				// Split only what follows the data drive, so that the indexes hold for any root folder.
+				string[] folderList = path.Substring(BackupUtils.Ddrive.Length).Split("/".ToCharArray());
+				folderList[0] = BackupUtils.Ddrive;
 
 				if (folderList.Length > 3 && folderList[2].Equals(userFolder, StringComparison.CurrentCultureIgnoreCase))
 				{
 					//Missing user - the user name is the 4th element
-					string seachPath = folderList[0] + "\\" + folderList[1] + "\\" + folderList[2] + "\\" + folderList[3];
+					string seachPath = folderList[0] + pathSeparator + folderList[1] + pathSeparator + folderList[2] + pathSeparator + folderList[3];
 
 					if (!missingUsers.Contains(folderList[3]) && string.IsNullOrEmpty(whsSharesInfo.GetShareByPath(seachPath)))
 					{
@@ -762,7 +765,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 				else if (folderList.Length > 2)
 				{
 					//Missing share - the share name is the 3rd element
-					string seachPath = folderList[0] + "\\" + folderList[1] + "\\" + folderList[2];
+					string seachPath = folderList[0] + pathSeparator + folderList[1] + pathSeparator + folderList[2];
 
 					if (!missingShares.Contains(folderList[2]) && string.IsNullOrEmpty(whsSharesInfo.GetShareByPath(seachPath)))
 					{
