@@ -1,7 +1,8 @@
 // Stand-in for the home server SDK (Microsoft.HomeServer.SDK.Interop.v1), with only the members
 // the add-in calls. It serves one local folder that stands for the server's data drive D:, named by
 // the environment variable HOMESERVER_ROOT ("D:\" when unset): each subfolder of <root>/shares is a
-// share whose Path is that subfolder, and the application folder of a GUID is <root>/folders/{GUID},
+// share whose Path is that subfolder, so is each user's own folder (a subfolder of <root>/shares/Users,
+// named after the user, as the server makes one for each user account), and the application folder of a GUID is <root>/folders/{GUID},
 // made when missing.
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,8 @@ namespace Microsoft.HomeServer.SDK.Interop.v1
         }
 
         /// <summary>
-        /// The shares of the server: one per subfolder of &lt;root&gt;/shares.
+        /// The shares of the server: one per subfolder of &lt;root&gt;/shares, and one per user's
+        /// folder under &lt;root&gt;/shares/Users.
         /// </summary>
         public Array GetShareInfo()
         {
@@ -39,6 +41,13 @@ namespace Microsoft.HomeServer.SDK.Interop.v1
                 foreach (string folder in Directory.GetDirectories(sharesFolder))
                 {
                     shares.Add(new ShareInfo(Path.GetFileName(folder), folder));
+                    if (Path.GetFileName(folder).Equals("Users", StringComparison.OrdinalIgnoreCase))
+                    {
+                        foreach (string userFolder in Directory.GetDirectories(folder))
+                        {
+                            shares.Add(new ShareInfo(Path.GetFileName(userFolder), userFolder));
+                        }
+                    }
                 }
             }
             return shares.ToArray();

@@ -278,6 +278,25 @@ namespace ConsoleTab.Tests
         }
 
         [Fact]
+        public void MissingShareCheck_FindsSharesAndUserFolders_ReportsAMissingUser()
+        {
+            Files("Music", 1, 10);
+            string users = fx.Share("Users");
+            Directory.CreateDirectory(Path.Combine(users, "alice"));
+            RestoreBackup dlg = (RestoreBackup)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(RestoreBackup));
+            string music = BackupUtils.GenerateKey(Path.Combine(fx.Share("Music"), "f0.bin"));
+            string alice = BackupUtils.GenerateKey(Path.Combine(Path.Combine(users, "alice"), "d.txt"));
+            string bob = BackupUtils.GenerateKey(Path.Combine(Path.Combine(users, "bob"), "d.txt"));
+
+            Func<string> boxes = TabWindow.CloseMessageBoxes();
+            bool present = (bool)TabWindow.Invoke(dlg, "CheckForMissingShares", new object[] { new[] { music, alice } });
+            bool missing = (bool)TabWindow.Invoke(dlg, "CheckForMissingShares", new object[] { new[] { music, alice, bob } });
+            Assert.Equal(R.msgBoxTitle + ": " + R.missingUsersListMsg + "\nbob\n", boxes());
+            Assert.False(present);
+            Assert.True(missing);
+        }
+
+        [Fact]
         public void SummaryRefresh_ReadsBucketSizesPerShareAndTotal()
         {
             fx.Configure();

@@ -205,6 +205,7 @@ namespace ConsoleTab.Tests
         public static string minutes { get { return Strings.GetString("minutes"); } }
         public static string missingSharesListMsg { get { return Strings.GetString("missingSharesListMsg"); } }
         public static string msgBoxTitle { get { return Strings.GetString("msgBoxTitle"); } }
+        public static string missingUsersListMsg { get { return Strings.GetString("missingUsersListMsg"); } }
         public static string noBackupMsg { get { return Strings.GetString("noBackupMsg"); } }
         public static string notConfiguredMsg { get { return Strings.GetString("notConfiguredMsg"); } }
         public static string restoreWarningMsg { get { return Strings.GetString("restoreWarningMsg"); } }
