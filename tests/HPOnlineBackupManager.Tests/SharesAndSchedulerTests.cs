@@ -14,9 +14,11 @@ namespace HPOnlineBackupManager.Tests
         {
             WHSSharesInfo shares = new WHSSharesInfo();
             string music = Path.Combine(TestServer.Root, "shares/Music");
-            Assert.Equal(new string[] { "Music", "Photos", "Users" }, shares.GetShares());
+            string alice = Path.Combine(TestServer.Root, "shares/Users/alice");
+            Assert.Equal(new string[] { "alice", "Music", "Photos", "Users" }, shares.GetShares());
             Assert.Equal(new string[] { music }, shares.GetSharePaths(new string[] { "Music", "Nope", "" }));
             Assert.Equal("Music", shares.GetShareByPath(music));
+            Assert.Equal("alice", shares.GetShareByPath(alice));
             Assert.Null(shares.GetShareByPath(Path.Combine(TestServer.Root, "shares/Nope")));
         }
 
