@@ -170,12 +170,21 @@ namespace HPOnlineBackupService.Tests
         public static void Until(Func<bool> condition, int seconds)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
+            while (!Holds(condition))
             {
                 if (DateTime.Now > end)
                     throw new TimeoutException("condition not met in " + seconds + " s");
                 Thread.Sleep(200);
             }
+        }
+
+        /// <summary>
+        /// A file the service is writing at that moment reads as not yet there.
+        /// </summary>
+        private static bool Holds(Func<bool> condition)
+        {
+            try { return condition(); }
+            catch (Exception ex) when (ex is System.Xml.XmlException || ex is IOException) { return false; }
         }
 
         public List<string> Keys()
