@@ -182,6 +182,10 @@ namespace HPOnlineBackupManager
             {
                 // Ignore error
             }
+            catch (UnauthorizedAccessException)
+            {
+                // A folder that can't be read adds nothing; the rest of the share still counts
+            }
             return backupSize;
         }
 
@@ -328,16 +332,10 @@ namespace HPOnlineBackupManager
             }
             try
             {
-                MD5CryptoServiceProvider MD5Provider = new MD5CryptoServiceProvider();
-                byte[] byMD5Hash = MD5Provider.ComputeHash(ASCIIEncoding.Unicode.GetBytes(encryptionPassword));
-
-                TripleDESCryptoServiceProvider TDESProvider = new TripleDESCryptoServiceProvider();
-                TDESProvider.Key = byMD5Hash;
-                TDESProvider.Mode = CipherMode.ECB;
-
+                // Protected with this machine's key store, which the service and the console share
                 Byte[] value = ASCIIEncoding.Unicode.GetBytes(secretKey);
                 string encryptedSecretKey = Convert.ToBase64String(
-                    TDESProvider.CreateEncryptor().TransformFinalBlock(value, 0, value.Length));
+                    ProtectedData.Protect(value, null, DataProtectionScope.LocalMachine));
 
                 return encryptedSecretKey;
             }
@@ -355,6 +353,15 @@ namespace HPOnlineBackupManager
             }
             try
             {
+                try
+                {
+                    return ASCIIEncoding.Unicode.GetString(ProtectedData.Unprotect(
+                        Convert.FromBase64String(encryptedKey), null, DataProtectionScope.LocalMachine));
+                }
+                catch (CryptographicException)
+                {
+                    // A key saved with the former cipher is still read; the next save protects it
+                }
                 MD5CryptoServiceProvider MD5Provider = new MD5CryptoServiceProvider();
                 byte[] byMD5Hash = MD5Provider.ComputeHash(ASCIIEncoding.Unicode.GetBytes(encryptionPassword));
 
@@ -418,7 +425,7 @@ namespace HPOnlineBackupManager
                 XmlNode channelNode = doc.SelectSingleNode("//channel");
 
                 serverPropsAndSettings["portName"] = channelNode.Attributes["portName"].Value;
-                serverPropsAndSettings["typeFilterLevel"] = "Full";
+                serverPropsAndSettings["typeFilterLevel"] = "Low";
                 if (channelNode.Attributes["exclusiveAddressUse"] != null)
                 {
                     serverPropsAndSettings["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value.ToString();
@@ -436,7 +443,8 @@ namespace HPOnlineBackupManager
                 }
 
                 BinaryServerFormatterSinkProvider baseServerProvider = new BinaryServerFormatterSinkProvider();
-                baseServerProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                // The service calls back with serializable status values only; Low refuses the rest
+                baseServerProvider.TypeFilterLevel = TypeFilterLevel.Low;
                 BinaryClientFormatterSinkProvider clientProvider = null;
                 if (!isScheduleBackup)
                 {

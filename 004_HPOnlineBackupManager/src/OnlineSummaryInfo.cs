@@ -145,6 +145,7 @@ namespace HPOnlineBackupManager
         {
             XmlElement root = docStatusConfig.DocumentElement;
             XmlNode bucketNode = root.SelectSingleNode("//sharesInfo//bucket");
+            onlineStorageListInfo = new OnlineStorageList();
             if (null != bucketNode && bucketNode.Attributes.Count > 1)
             {
                 GetOnlineStorageSummary(bucketNode);

@@ -29,10 +29,11 @@ namespace HPOnlineBackupManager
                 }
 
                 dailyTrigger = CreateTriggerAsPerTime(dailyTrigger, strStartHour, strStartMinute, strStartMeridian);
+                // The new time replaces the triggers of an existing task
+                task.Triggers.Clear();
                 task.Triggers.Add(dailyTrigger);
                 task.SetAccountInformation("", null);
                 task.Save();
-                task.Close();
             }
             catch
             {
@@ -40,6 +41,8 @@ namespace HPOnlineBackupManager
             }
             finally
             {
+                if (task != null)
+                    task.Close();
                 stTask.Dispose();
             }
         }
@@ -117,13 +120,20 @@ namespace HPOnlineBackupManager
             Task task = null;
 
             task = stTask.OpenTask(taskName);
-            if (task != null)
+            try
             {
-                task.Save();
-                task.Run();
-                task.Close();
+                if (task != null)
+                {
+                    task.Save();
+                    task.Run();
+                }
             }
-            stTask.Dispose();
+            finally
+            {
+                if (task != null)
+                    task.Close();
+                stTask.Dispose();
+            }
         }
     }
 }

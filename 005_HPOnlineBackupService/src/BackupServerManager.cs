@@ -791,9 +791,9 @@ namespace HPOnlineBackupService
 			{
 				dtScheduleEndTime = Convert.ToDateTime(strScheduleEndTime);
 				// A window that crosses midnight, with the start later than the end, has its end
-				// moved to the next day. Example: a start of 23:00 and an end of 02:00 ends at
-				// 02:00 tomorrow.
-				if (dtScheduleStartTime > dtScheduleEndTime)
+				// moved to the next day unless today's end is still ahead. Example: a start of
+				// 23:00 and an end of 02:00 ends at 02:00 tomorrow, or today when run at 01:00.
+				if (dtScheduleStartTime > dtScheduleEndTime && DateTime.Now > dtScheduleEndTime)
 					dtScheduleEndTime = dtScheduleEndTime.AddDays(1);
 			}
 
@@ -881,9 +881,8 @@ namespace HPOnlineBackupService
 		/// <returns>Returns Boolean value</returns>
 		private bool IsEndTimeforScheduledBackup()
 		{
-			// The DateTime value never equals null, so the effective test is the time comparison.
-			// If no end time is set, the default DateTime is in the past and this returns true.
-			if (!dtScheduleEndTime.Equals(null) && DateTime.Now >= dtScheduleEndTime)
+			// Without an end time in the settings the scheduled backup runs to its end.
+			if (!string.IsNullOrEmpty(strScheduleEndTime) && DateTime.Now >= dtScheduleEndTime)
 				return true;
 
 			return false;

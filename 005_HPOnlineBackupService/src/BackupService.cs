@@ -191,7 +191,11 @@ namespace HPOnlineBackupService
 
                 if (scheduleStartDate > scheduleEndDate)
                 {
-                    scheduleEndDate = scheduleEndDate.AddDays(1);
+                    // A window that crosses midnight began yesterday while today's end is still ahead
+                    if (DateTime.Now <= scheduleEndDate)
+                        scheduleStartDate = scheduleStartDate.AddDays(-1);
+                    else
+                        scheduleEndDate = scheduleEndDate.AddDays(1);
                 }
 
                 if (DateTime.Now > scheduleStartDate && DateTime.Now <= scheduleEndDate)

@@ -35,6 +35,7 @@ namespace HPOnlineBackupService
             ServiceController service = new ServiceController();
             service.ServiceName = "HPOnlineBackup";
             service.Start();
+            service.Close();
         }
 
         private void serviceOnlineBackup_BeforeUninstall(object sender, InstallEventArgs e)

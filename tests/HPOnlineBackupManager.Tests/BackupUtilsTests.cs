@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using AmazonS3Lib;
 using Xunit;
 
@@ -117,6 +119,11 @@ namespace HPOnlineBackupManager.Tests
             string encrypted = BackupUtils.EncryptSecretKey("wJalrXUtnFEMI/K7MDENG+bPxRfiCY");
             Assert.NotEqual("wJalrXUtnFEMI/K7MDENG+bPxRfiCY", encrypted);
             Assert.Equal("wJalrXUtnFEMI/K7MDENG+bPxRfiCY", BackupUtils.DecryptSecretKey(encrypted));
+            // Protected by the machine's key store, not by a key that the program carries
+            Assert.Equal("wJalrXUtnFEMI/K7MDENG+bPxRfiCY", Encoding.Unicode.GetString(ProtectedData.Unprotect(
+                Convert.FromBase64String(encrypted), null, DataProtectionScope.LocalMachine)));
+            // A settings file saved before that still loads
+            Assert.Equal("S3RVER", BackupUtils.DecryptSecretKey("NsKEJuzQl57TsQscVdZZ8g=="));
             Assert.Equal("", BackupUtils.EncryptSecretKey(""));
             Assert.Null(BackupUtils.DecryptSecretKey(null));
             Assert.Equal("not encrypted", BackupUtils.DecryptSecretKey("not encrypted"));

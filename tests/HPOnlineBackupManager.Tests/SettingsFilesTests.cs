@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml;
 using Xunit;
 
 namespace HPOnlineBackupManager.Tests
@@ -30,7 +31,9 @@ namespace HPOnlineBackupManager.Tests
             settings.SaveSettings();
             string text = File.ReadAllText(file);
             Assert.DoesNotContain("top/secret+Key", text);
-            Assert.Contains(BackupUtils.EncryptSecretKey("top/secret+Key"), text);
+            XmlDocument saved = new XmlDocument();
+            saved.LoadXml(text);
+            Assert.Equal("top/secret+Key", BackupUtils.DecryptSecretKey(saved.SelectSingleNode("//add[@key='amazonS3SecretKey']/@value").Value));
 
             BackupConfigSettings loaded = new BackupConfigSettings();
             loaded.LoadSettings();
@@ -105,6 +108,8 @@ namespace HPOnlineBackupManager.Tests
             Assert.Equal(5L, ((OnlineStorageObject)list.StorageObjectList[0]).Size);
             Assert.Equal("alice", ((OnlineStorageObject)list.StorageObjectList[1]).FoderName);
             Assert.Equal(5L, ((OnlineStorageObject)list.StorageObjectList[1]).Size);
+            loaded.LoadSummaryInfo();
+            Assert.Equal(5L, ((OnlineStorageObject)loaded.OnlineStorageListInfo.StorageObjectList[0]).Size);
         }
     }
 }

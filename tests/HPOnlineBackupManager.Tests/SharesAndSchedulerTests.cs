@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using TaskScheduler;
 using Xunit;
@@ -49,6 +50,9 @@ namespace HPOnlineBackupManager.Tests
                 Assert.Equal(15, task.NextRunTime.Hour);
                 Assert.Equal(30, task.NextRunTime.Minute);
                 Assert.True(task.NextRunTime > DateTime.Now && task.NextRunTime <= DateTime.Now.AddDays(1));
+
+                ScheduledTaskUtils.BackupScheduler("11", "45", "PM");
+                Assert.Equal(23, new ScheduledTasks().OpenTask(BackupUtils.SchBackupTask).Triggers.Single().StartHour);
             }
             finally
             {

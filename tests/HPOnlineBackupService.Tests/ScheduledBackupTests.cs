@@ -64,6 +64,14 @@ namespace HPOnlineBackupService.Tests
             Assert.Contains(fx.Statuses, s => s.statusMessage == "The scheduled backup completed with errors");
             Assert.Equal("The scheduled backup completed with errors", fx.WorkStatus().LastBackupStatus);
             Assert.DoesNotContain(Prefix + "Late/l.txt", fx.Keys());
+
+            // Without an end time the scheduled backup runs to its end
+            fx.Settings(ServiceFixture.Key, false, "Late", "12:00 AM", "", false);
+            fx.Reset();
+            fx.Client.ScheduleBackup();
+            fx.WaitFor("The scheduled backup completed");
+            fx.WaitIdle();
+            Assert.Contains(Prefix + "Late/l.txt", fx.Keys());
         }
 
         [Fact]
@@ -85,15 +93,20 @@ namespace HPOnlineBackupService.Tests
             Assert.DoesNotContain(Prefix + "Stopped/s.txt", fx.Keys());
         }
 
-        [Fact]
-        public void ServiceStartMakesTheTaskAndRunsAPendingScheduledBackup()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ServiceStartMakesTheTaskAndRunsAPendingScheduledBackup(bool windowFromYesterday)
         {
             fx.Stop();
             if (ScheduledTaskUtils.ScheduledTaskExists(BackupUtils.SchBackupTask))
                 ScheduledTaskUtils.DeleteScheduler(BackupUtils.SchBackupTask);
-            fx.Share("Resumed", "r.txt", 10);
+            string share = windowFromYesterday ? "Overnight" : "Resumed";
+            fx.Share(share, "r.txt", 10);
             string[] window = ServiceFixture.Window();
-            fx.Settings(ServiceFixture.Key, false, "Resumed", window[0], window[1], true);
+            if (windowFromYesterday) // from an hour ahead until half an hour ahead: across midnight, now inside
+                window = new string[] { ServiceFixture.Time(DateTime.Now.AddHours(1), "h:mm tt"), window[1] };
+            fx.Settings(ServiceFixture.Key, false, share, window[0], window[1], true);
             WorkStatusLog log = fx.WorkStatus();
             log.ScheduledBackupStatus = "pending";
             log.SaveStatusInfo();
@@ -111,7 +124,7 @@ namespace HPOnlineBackupService.Tests
             Assert.True(ScheduledTaskUtils.ScheduledTaskExists(BackupUtils.SchBackupTask));
             Assert.Equal(Path.Combine(fx.Bin, BackupUtils.SchBackupApp), ApplicationOfTask());
             ScheduledTaskUtils.DeleteScheduler(BackupUtils.SchBackupTask);
-            Assert.Contains(Prefix + "Resumed/r.txt", fx.Keys());
+            Assert.Contains(Prefix + share + "/r.txt", fx.Keys());
         }
     }
 }
