@@ -604,9 +604,9 @@ namespace AmazonS3Lib
                             try
                             {
                                 CopyStreamToFile(httpWebResponse.GetResponseStream(), tempDestination);
-                                // On cancel the partial temporary file is removed in the finally
-                                // block below, and the original file is kept.
-                                if (fileTransferCanceled)
+                                // On cancel or pause the partial temporary file is removed in the
+                                // finally block below, and the original file is kept.
+                                if (fileTransferCanceled || pauseTask)
                                 {
                                     fileTransferCanceled = false;
                                     return;
@@ -631,9 +631,9 @@ namespace AmazonS3Lib
                             try
                             {
                                 CopyStreamToFile(httpWebResponse.GetResponseStream(), destination);
-                                // With no earlier file to preserve, a cancelled or failed download
-                                // deletes the partial file.
-                                if (fileTransferCanceled)
+                                // With no earlier file to preserve, a cancelled, paused or failed
+                                // download deletes the partial file.
+                                if (fileTransferCanceled || pauseTask)
                                 {
                                     if (File.Exists(destination))
                                     {

@@ -121,6 +121,22 @@ namespace AmazonS3Lib.Tests
         }
 
         [Fact]
+        public void APausedDownloadKeepsTheOldFileAndLeavesNoPartOfTheNewOne()
+        {
+            string file = Path.Combine(dir, "big.bin");
+            File.WriteAllBytes(file, new byte[400 * 1024]);
+            s3.UploadObject(bucket, file, "big.bin");
+            File.WriteAllText(file, "old");
+            s3.fileTransferStatus = bytes => s3.PauseTask = true;
+
+            s3.DownloadObject(bucket, "big.bin", file);
+            Assert.Equal("old", File.ReadAllText(file));
+            s3.PauseTask = false;
+            s3.DownloadObject(bucket, "big.bin", dir + "new.bin");
+            Assert.Equal(new[] { file }, Directory.GetFiles(dir));
+        }
+
+        [Fact]
         public void CheckFileForRestoreFollowsTheOverwriteFlag()
         {
             string file = WriteFile("r.txt", "r");
