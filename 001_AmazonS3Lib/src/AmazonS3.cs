@@ -868,8 +868,8 @@ namespace AmazonS3Lib
                     string contentType = AmazonS3Utils.GetContentType(path);
                     httpWebRequest.ContentType = contentType;
                     // Metadata headers are added before AddAuthorizationHeader, so they are
-                    // included in the signature. The wrapper is closed after the first attempt,
-                    // and later redirect attempts read from it again.
+                    // included in the signature. The wrapper is closed after each attempt, and a
+                    // redirect opens a new one for the next.
                     if (fileWrapper != null)
                     {
                         string owner = fileWrapper.GetOwner();
@@ -951,8 +951,9 @@ namespace AmazonS3Lib
                             "TemporaryRedirect".Equals(awsException.code, StringComparison.OrdinalIgnoreCase))
                         {
                             // The next attempt goes to the Location header of the redirect
-                            // response.
-                            url = httpWebResponse.Headers[HeaderLocation];
+                            // response, which CheckForErrors keeps in the exception's Data.
+                            url = (string)awsException.Data[HeaderLocation];
+                            fileWrapper = directoryFlag ? (IAclInfo)new DirACLInfo(path) : new FileACLInfo(path);
                         }
                         else
                         {
@@ -1327,8 +1328,7 @@ namespace AmazonS3Lib
         /// <param name="httpWebResponse"></param>
         private void CheckForErrors(HttpWebResponse httpWebResponse)
         {
-            if (httpWebResponse.StatusCode != HttpStatusCode.OK &&
-                httpWebResponse.StatusCode != HttpStatusCode.TemporaryRedirect)
+            if (httpWebResponse.StatusCode != HttpStatusCode.OK)
             {
                 StreamReader myStreamReader = new StreamReader(httpWebResponse.GetResponseStream());
                 string amazonResponseString = myStreamReader.ReadToEnd();
@@ -1343,6 +1343,7 @@ namespace AmazonS3Lib
                         string bucketErrorCode = m.Groups[2].Value;
                         string bucketErrorMessage = m.Groups[3].Value;
                         AmazonException ex = new AmazonException(bucketErrorCode, bucketErrorMessage);
+                        ex.Data[HeaderLocation] = httpWebResponse.Headers[HeaderLocation];
                         throw ex;;
                     }
                 }

@@ -162,6 +162,40 @@ namespace AmazonS3Lib.Tests
         }
 
         [Fact]
+        public void AnUploadFollowsATemporaryRedirect()
+        {
+            string file = WriteFile("moved.txt", "moved");
+            string endpoint = Environment.GetEnvironmentVariable("S3_ENDPOINT");
+            TcpListener moved = new TcpListener(IPAddress.Loopback, 0);
+            moved.Start();
+            try
+            {
+                Environment.SetEnvironmentVariable("S3_ENDPOINT", "http://127.0.0.1:" + ((IPEndPoint)moved.LocalEndpoint).Port);
+                Task answer = Task.Run(() =>
+                {
+                    using (TcpClient client = moved.AcceptTcpClient())
+                    {
+                        StreamReader reader = new StreamReader(client.GetStream());
+                        while (reader.ReadLine().Length > 0) { }
+                        reader.Read(new char[5], 0, 5);
+                        string body = "<Error><Code>TemporaryRedirect</Code><Message>Please re-send this request to the specified temporary endpoint.</Message></Error>";
+                        byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 307 Temporary Redirect\r\nLocation: " + endpoint + "/" + bucket + "/moved.txt\r\nContent-Type: application/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                        client.GetStream().Write(reply, 0, reply.Length);
+                    }
+                });
+
+                Assert.False(string.IsNullOrEmpty(s3.UploadObject(bucket, file, "moved.txt")));
+                answer.Wait(10000);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("S3_ENDPOINT", endpoint);
+                moved.Stop();
+            }
+            Assert.Equal(File.GetLastWriteTime(file).ToString(), s3.GetObjectMetaData(bucket, "moved.txt").LastModified);
+        }
+
+        [Fact]
         public void AWrongSecretKeyIsRefused()
         {
             AmazonException ex = Assert.Throws<AmazonException>(() => new AmazonS3(AccessKey, "wrong").CheckBucket(bucket));
