@@ -812,9 +812,10 @@ namespace AmazonS3Lib
             {
                 Directory.CreateDirectory(fi.DirectoryName);
             }
-            FileStream fileStream = File.OpenWrite(destination);
-            TransferData(dataStream, fileStream);
-            fileStream.Close();
+            using (FileStream fileStream = File.OpenWrite(destination))
+            {
+                TransferData(dataStream, fileStream);
+            }
             dataStream.Close();
         }
 
