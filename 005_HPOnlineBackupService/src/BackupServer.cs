@@ -164,7 +164,7 @@ namespace HPOnlineBackupService
 
         /// <summary>
         /// Builds a fresh snapshot each call. Only BACKUP, SCHEDULED_BACKUP and RESTORE fill in
-        /// busy details; any other busy work type leaves the fields as constructed.
+        /// busy details; any other busy work type (paused, cancelling) is marked busy only.
         /// </summary>
         private StatusInfo getCurrentStatus()
         {
@@ -176,6 +176,7 @@ namespace HPOnlineBackupService
             }
             else
             {
+                statusInfo.workStatus = WorkStatus.BUSY;
                 WorkType workType = backupServerManager.workType;
 
                 if (workType == WorkType.BACKUP)

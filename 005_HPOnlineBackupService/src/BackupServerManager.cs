@@ -652,6 +652,7 @@ namespace HPOnlineBackupService
 				catch (NetworkException ex)
 				{
 					stopWorking = true;
+					e.Result = false;
 					hpLog.Error(Properties.Resources.networkExpMsg + ex.Message);
 					SendInfotoClient(Properties.Resources.networkExpMsg + fileName + Properties.Resources.restoreFailedMsg + ex.Message, string.Empty);
 				}
@@ -998,6 +999,13 @@ namespace HPOnlineBackupService
 				SendInfotoClient(ex.Message, string.Empty);
 				return;
 			}
+			catch (UnauthorizedAccessException ex)
+			{
+				// A folder that can't be read is left out; the rest of the backup goes on
+				isTaskCompletedWithErrors = true;
+				SendInfotoClient(ex.Message, string.Empty);
+				return;
+			}
 		}
 
 		/// <summary>
@@ -1047,14 +1055,16 @@ namespace HPOnlineBackupService
 				{
 					//Upload
 					SendInfotoClient(string.Empty, Properties.Resources.uploadingMsg + fileName);
-					objAmazonS3.UploadObject(bucketName, fileName, keyName);
+					string eTag = objAmazonS3.UploadObject(bucketName, fileName, keyName);
 
 					// If the run was cancelled during the upload, the storage totals are not
 					// updated for this file.
 					if (stopWorking || IsCancelPending(e))
 						return;
 
-					UpdateOnlineStorageInfo(fName);
+					// A pause returns no ETag; the file is counted when the retry uploads it
+					if (eTag != null)
+						UpdateOnlineStorageInfo(fName);
 				}
 
 				//If pause backup request occurs after the current file is backed up, retry same file after resume
@@ -1363,8 +1373,8 @@ namespace HPOnlineBackupService
 				else if (workType == WorkType.Restore)
 				{
 					lastWorkStatus.LastRestoreTime = currentTime;
-					// A false Result marks the restore as an error. RestoreBackup never sets
-					// Result, so that branch needs something else to set it.
+					// A false Result marks the restore as an error: RestoreBackup sets it when the
+					// network fails.
 					if (e.Result != null && !(bool)e.Result)
 					{
 						lastWorkStatus.LastRestoreStatus = Properties.Resources.errorMsg;

@@ -173,17 +173,25 @@ namespace HPOnlineBackupService.Tests
         public void AQosFlagPausesTheBackupUntilItIsCleared()
         {
             fx.Share("Held", "h.txt", 10);
+            fx.Share("Later", "l.txt", 10);
+            string[] window = ServiceFixture.Window();
+            fx.Settings(ServiceFixture.Key, false, "Later", window[0], window[1], false);
             fx.SetRegistry(ServiceFixture.QosKey, ServiceFixture.Streaming, 1);
 
             fx.Client.Backup(new string[] { "Held" });
             fx.WaitFor("The backup was suspended.  \nPlease try backing up later.\n");
             Assert.Equal(WorkType.PauseBackup, fx.Client.GetStatus().workType);
             Assert.DoesNotContain(Prefix + "Held/h.txt", fx.Keys());
+            // The daily task's start during the pause waits for the paused backup
+            fx.Client.ScheduleBackup();
+            Assert.Contains(fx.Statuses, s => s != null && s.workType == WorkType.PauseBackup && s.statusMessage == "The scheduled backup is pending");
 
             fx.SetRegistry(ServiceFixture.QosKey, ServiceFixture.Streaming, 0);
             fx.WaitFor("The backup was resumed", 45);
             fx.WaitFor("The backup completed");
             Assert.Contains(Prefix + "Held/h.txt", fx.Keys());
+            fx.WaitFor("The scheduled backup completed");
+            Assert.Contains(Prefix + "Later/l.txt", fx.Keys());
         }
 
         [Fact]
