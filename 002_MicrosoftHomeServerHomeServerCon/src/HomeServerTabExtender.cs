@@ -657,13 +657,17 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                     }
                 }
                 else
-                    lblLoading.Visible = false;
+                    Invoke(new MethodInvoker(delegate { lblLoading.Visible = false; }));
             }
             catch (Exception ex)
             {
-                AddToActivityLog(ex.Message);
-                SaveEmptyListonError();
-                lblLoading.Visible = false;
+                // The controls are set on the tab's thread.
+                Invoke(new MethodInvoker(delegate
+                {
+                    AddToActivityLog(ex.Message);
+                    SaveEmptyListonError();
+                    lblLoading.Visible = false;
+                }));
                 onlineStorageList = null;
             }
             finally
@@ -676,9 +680,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
 
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A non-null result is saved and displayed. The error branch runs only when no result
-            // came back.
-            if (e.Result != null)
+            // A non-null result is saved and displayed. Result rethrows a set error, so the error
+            // is checked first.
+            if (e.Error == null && e.Result != null)
             {
                 OnlineStorageList onlineStorageList = (OnlineStorageList)e.Result;
                 if (onlineStorageList != null)

@@ -317,6 +317,28 @@ namespace ConsoleTab.Tests
         }
 
         [Fact]
+        public void SummaryRefresh_Failing_LogsTheErrorAndHidesLoading()
+        {
+            fx.Configure();
+            using (TabWindow w = new TabWindow())
+            {
+                BackupConfigSettings settings = new BackupConfigSettings();
+                settings.LoadSettings();
+                settings.AmazonS3SecretKey = "WRONG";
+                settings.SaveSettings();
+                Control.CheckForIllegalCrossThreadCalls = true;
+                try
+                {
+                    w.Click("lnkLblSummaryLastUpdated");
+                    Assert.True(TabFixture.Wait(() => !w.Get<Label>("lblLoading").Visible, 30), "still loading");
+                }
+                finally { Control.CheckForIllegalCrossThreadCalls = false; }
+                Assert.True(w.Log().Any(l => l.Contains("signature")), string.Join(" | ", w.Log()));
+                Assert.NotEmpty(w.Text("lblLastUpdated"));
+            }
+        }
+
+        [Fact]
         public void Log_ShowAndHide_HelpGivesDashboardAddress()
         {
             fx.Configure();
