@@ -1605,20 +1605,23 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			this.backGroundWorker.RunWorkerAsync();
 		}
 		/// <summary>
-		/// This runs on a worker thread, yet it reads the checkbox states and sets a button's
-		/// enabled state. The result passed back is the total size in bytes as a long.
+		/// This runs on a worker thread; it reads the checkbox states and sets a button's enabled
+		/// state on the window's thread. The result passed back is the total size in bytes as a long.
 		/// </summary>
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
-			this.qbBackupSize.Enabled = false;
 			List<string> list = new List<string>();
-			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
+			base.Invoke(new MethodInvoker(delegate
 			{
-				if (checkBox.Checked)
+				this.qbBackupSize.Enabled = false;
+				foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
 				{
-					list.Add(checkBox.Text);
+					if (checkBox.Checked)
+					{
+						list.Add(checkBox.Text);
+					}
 				}
-			}
+			}));
 			WHSSharesInfo wHSSharesInfo = new WHSSharesInfo();
 			string[] sharePaths = wHSSharesInfo.GetSharePaths(list.ToArray());
 			long num = 0L;

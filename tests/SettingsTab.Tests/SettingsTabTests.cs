@@ -171,8 +171,14 @@ namespace SettingsTab.Tests
                 window.Select("cmbEndMM", "55");
                 window.Select("cmbEndFormat", "PM");
                 Label size = window.Get<Label>("lblBackupSize");
-                window.Get<Button>("qbBackupSize").PerformClick();
-                Assert.True(SettingsWindow.Wait(() => size.Text != "", 20));
+                // The size is counted off the window's thread, which must leave the controls alone.
+                Control.CheckForIllegalCrossThreadCalls = true;
+                try
+                {
+                    window.Get<Button>("qbBackupSize").PerformClick();
+                    Assert.True(SettingsWindow.Wait(() => size.Text != "", 20));
+                }
+                finally { Control.CheckForIllegalCrossThreadCalls = false; }
                 // Music and Photos only, each file counted in whole KB: 3 + 5 + 2.
                 Assert.Equal(BackupUtils.GetFormatedSize(10), size.Text);
 
