@@ -444,7 +444,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
        
         /// <summary>
         /// This runs on a timer thread. Once the service reports Running, it logs the reconnect and
-        /// calls LoadClient, which creates the client again and re-registers the callbacks.
+        /// calls LoadClient on the tab's thread, which creates the client again and re-registers
+        /// the callbacks.
         /// </summary>
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {            
@@ -457,8 +458,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                     {
                         if (sc.Status == ServiceControllerStatus.Running)
                         {
-                            AddToActivityLog(Properties.Resources.serviceConnectMsg);
-                            LoadClient();
+                            Invoke(new MethodInvoker(delegate
+                            {
+                                AddToActivityLog(Properties.Resources.serviceConnectMsg);
+                                LoadClient();
+                            }));
                         }
                     }
                 }
