@@ -102,7 +102,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 if (ckbox.Checked)
                 {
                     qbtnBackup.Enabled = true;
-                    qbBackupSize.Enabled = true;
+                    qbBackupSize.Enabled = backGroundWorker == null || !backGroundWorker.IsBusy;
                      qbClearAll.Enabled = true;
                     checkedCount++;
                 }
@@ -154,20 +154,22 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
             List<string> list = new List<string>();
 
             // Collects Text here, while the Backup button collects Name; both are set to the same
-            // share string, so the two lists match.
-            foreach (CheckBox ckBox in flpSharedFloders.Controls)
+            // share string, so the two lists match. The checkboxes are read on the form's thread.
+            Invoke(new MethodInvoker(delegate
             {
-                if (ckBox.Checked)
+                foreach (CheckBox ckBox in flpSharedFloders.Controls)
                 {
-                    list.Add(ckBox.Text);
+                    if (ckBox.Checked)
+                    {
+                        list.Add(ckBox.Text);
+                    }
                 }
-            }
+            }));
 
             HPOnlineBackupManager.WHSSharesInfo whsShareInfo = new HPOnlineBackupManager.WHSSharesInfo();
             string[] shares = whsShareInfo.GetSharePaths(list.ToArray());
             long backupFilesCount = 0;
-            // Runs on a worker thread while reading Checked and Text from the checkboxes on the
-            // form's thread; the file count is discarded.
+            // The file count is discarded.
             long backupSize = HPOnlineBackupManager.BackupUtils.GetBackupSize(shares, out backupFilesCount);
             e.Result = backupSize;
 
