@@ -341,7 +341,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
             if (string.IsNullOrEmpty(statusInfo.lastBackupSize) && string.IsNullOrEmpty(statusInfo.lastBackupTime) && string.IsNullOrEmpty(statusInfo.lastBackupStatus))
                 lblLastBackupStatus.Text = Properties.Resources.noBackupMsg;
             else
-                lblLastBackupStatus.Text = statusInfo.lastBackupStatus.Trim();
+                lblLastBackupStatus.Text = (statusInfo.lastBackupStatus ?? string.Empty).Trim();
         }
 
         private void UpdateCurrentActivity(WorkType workType)
@@ -511,10 +511,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 string hours = ts.Hours != 0 ? ts.Hours + Properties.Resources.hours : string.Empty;
                 string mins = minutes != 0 ? minutes + Properties.Resources.minutes : string.Empty;
 
-                // The label changes only when there is a minute part, or when both days and hours
-                // are present. An estimate of exactly 7200 seconds (2 hours, 0 minutes) leaves the
-                // previous text in place.
-                if (!string.IsNullOrEmpty(mins) || (!string.IsNullOrEmpty(hours) && !string.IsNullOrEmpty(days)))
+                // The label changes when there is a day, hour or minute part. An estimate of
+                // 30 seconds or less has none and leaves the previous text in place.
+                if (!string.IsNullOrEmpty(mins) || !string.IsNullOrEmpty(hours) || !string.IsNullOrEmpty(days))
                 {
                     StringBuilder sb = new StringBuilder(Properties.Resources.estimatedTimeMsg);
                     sb.Append(days);
