@@ -1022,7 +1022,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			}
 			else
 			{
-				this.chkEnableScheduleBckup.Checked = this.backupConfigSettings.EnableScheduleBackup;
+				// The box stays unchecked while it is disabled for want of shares.
+				this.chkEnableScheduleBckup.Checked = this.backupConfigSettings.EnableScheduleBackup && this.chkEnableScheduleBckup.Enabled;
 			}
 			if (!this.chkEnableScheduleBckup.Checked)
 			{
@@ -1335,7 +1336,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// <summary>
 		/// Opens the named scheduled task or creates it, then adds a daily trigger at the chosen
 		/// start time, saves the task, and records its next run time in the status log. Any failure
-		/// is shown in a message box and the scheduler object is disposed in every case.
+		/// is shown in a message box, and the task is closed and the scheduler object disposed in
+		/// every case.
 		/// </summary>
 		private void BackupScheduler(string strStartHour, string strStartMinute, string strStartMeridian)
 		{
@@ -1366,6 +1368,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				// does not depend on the server's regional settings.
 				text = task.NextRunTime.ToString("f", CultureInfo.CreateSpecificCulture("en-US"));
 				task.Close();
+				task = null;
 				workStatusLog.LoadStatusInfo();
 				workStatusLog.NextScheduleBackupTime = text;
 				workStatusLog.SaveStatusInfo();
@@ -1376,6 +1379,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			}
 			finally
 			{
+				if (task != null)
+				{
+					task.Close();
+				}
 				scheduledTasks.Dispose();
 			}
 		}
@@ -1511,6 +1518,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 					{
 						HomeServerSettingsExtender.changeinBucketName();
 					}
+					this.changeinSettings = false;
 					if (HomeServerSettingsExtender.onConfigure != null)
 					{
 						HomeServerSettingsExtender.onConfigure(true);
