@@ -83,11 +83,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			string accessKey = objBackupConfigSettings.AmazonS3AccessKey;
 			string secretKey = objBackupConfigSettings.AmazonS3SecretKey;
 
-			BeginInvoke(new MethodInvoker(delegate { tsslProgressMessage.Text = Resources.connectingAmazonMsg; }));
+			tsslProgressMessage.Text = Resources.connectingAmazonMsg;
 
 			string bucketName = BackupUtils.GetBucketName(accessKey, secretKey, objBackupConfigSettings.BucketName, true);
 			AmazonS3 objAmazonS3 = new AmazonS3(accessKey, secretKey);
-			BeginInvoke(new MethodInvoker(delegate { tsslProgressMessage.Text = Resources.getKeysMsg; }));
+			tsslProgressMessage.Text = Resources.getKeysMsg;
 
 			BucketGetResponse[] objBucketGetResponse = objAmazonS3.GetKeys(bucketName, null, null, 0, null);
 
@@ -116,7 +116,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// <param name="objS3ObjectInfo"></param>
 		private void CreateTreeNodes(TreeView tvList, S3ObjectInfo objS3ObjectInfo)
 		{
-			BeginInvoke(new MethodInvoker(delegate { tsslProgressMessage.Text = Resources.displayTree; }));
+			tsslProgressMessage.Text = Resources.displayTree;
 			CustomTreeNode tmpNode = null;
 			string[] arrNodes = objS3ObjectInfo.Key.Split("/".ToCharArray());
 
