@@ -85,8 +85,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         void ckbox_CheckedChanged(object sender, EventArgs e)
         {
             // Every button is first reset to its "nothing checked" state and then turned back on
-            // by the loop below, so the result depends only on the current set of checks and never
-            // on which box changed.
+            // by the loop below, so the result depends only on the current set of checks (and, for
+            // the size button, on whether a size count still runs) and never on which box changed.
             qbtnBackup.Enabled = false;
             qbBackupSize.Enabled = false;
             qbClearAll.Enabled = false;
