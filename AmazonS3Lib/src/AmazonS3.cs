@@ -663,12 +663,12 @@ namespace AmazonS3Lib
                         {
                             if (httpWebResponse.Headers["x-amz-meta-owner"] != null)
                             {
-                                string owner = httpWebResponse.Headers["x-amz-meta-owner"].ToString();
+                                string owner = httpWebResponse.Headers["x-amz-meta-owner"];
                                 fileWrapper.ChangeOwner(owner);
                             }
                             if (httpWebResponse.Headers["x-amz-meta-acl"] != null)
                             {
-                                string acl = httpWebResponse.Headers["x-amz-meta-acl"].ToString();
+                                string acl = httpWebResponse.Headers["x-amz-meta-acl"];
                                 fileWrapper.SetAcL(acl);
                             }
                             if (httpWebResponse.Headers["x-amz-meta-creationtime"] != null)
@@ -683,7 +683,7 @@ namespace AmazonS3Lib
                             }
                             if (httpWebResponse.Headers["x-amz-meta-attributes"] != null)
                             {
-                                string fileAttributes = httpWebResponse.Headers["x-amz-meta-attributes"].ToString();
+                                string fileAttributes = httpWebResponse.Headers["x-amz-meta-attributes"];
                                 fileWrapper.SetFileAttributes(fileAttributes);
                             }
                         }
@@ -1345,7 +1345,7 @@ namespace AmazonS3Lib
                         string bucketErrorMessage = m.Groups[3].Value;
                         AmazonException ex = new AmazonException(bucketErrorCode, bucketErrorMessage);
                         ex.Data[HeaderLocation] = httpWebResponse.Headers[HeaderLocation];
-                        throw ex;;
+                        throw ex;
                     }
                 }
             }
@@ -1492,9 +1492,7 @@ namespace AmazonS3Lib
         /// </summary>
         private void AddAuthorizationHeader(WebRequest request, string bucket, string key)
         {
-            WebHeaderCollection requestHeaders = request as HttpWebRequest != null
-                ? ((HttpWebRequest)request).Headers
-                : ((HttpWebRequest)request).Headers;
+            WebHeaderCollection requestHeaders = request.Headers;
             // Generate & Add x-amz-date header as UTC time.
             if (requestHeaders[HeaderAmzDate] == null)
             {
