@@ -407,7 +407,7 @@ namespace AmazonS3Lib
             HttpWebRequest httpWebRequest = null;
             HttpWebResponse httpWebResponse = null;
 
-            bool resFlag = false;
+            bool deleted = false;
             try
             {
                 string url = CreateURL(bucketName, null, null);
@@ -418,7 +418,7 @@ namespace AmazonS3Lib
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.NoContent)
                     {
-                        resFlag = true;
+                        deleted = true;
                     }
                 }
             }
@@ -435,7 +435,7 @@ namespace AmazonS3Lib
                 if (httpWebResponse != null)
                     httpWebResponse.Close();
             }
-            return resFlag;
+            return deleted;
         }
 
         /// <summary>
@@ -1073,12 +1073,12 @@ namespace AmazonS3Lib
         /// <returns></returns>
         public bool validateBucketName(string bucketName)
         {
-            Regex regexUnderscore = new Regex("^[a-z0-9]([a-z0-9\\-]*[a-z0-9])?(\\.[a-z0-9]([a-z0-9\\-]*[a-z0-9])?)*$", RegexOptions.CultureInvariant);
+            Regex regexBucketName = new Regex("^[a-z0-9]([a-z0-9\\-]*[a-z0-9])?(\\.[a-z0-9]([a-z0-9\\-]*[a-z0-9])?)*$", RegexOptions.CultureInvariant);
             // Rejects names shaped like dotted IPv4 addresses. With dots already excluded, this
             // test can never match.
             Regex regexIPAddress = new Regex("^[0-9]+\\.[0-9]+\\.[0-9]+\\.[0-9]+$", RegexOptions.CultureInvariant);
             bool isValid = false;
-            if (bucketName != null && !(bucketName.Contains(".")) && !(bucketName.Contains("_")) && bucketName.Length >= 3 && bucketName.Length <= 63 && !regexIPAddress.IsMatch(bucketName) && regexUnderscore.IsMatch(bucketName))
+            if (bucketName != null && !(bucketName.Contains(".")) && !(bucketName.Contains("_")) && bucketName.Length >= 3 && bucketName.Length <= 63 && !regexIPAddress.IsMatch(bucketName) && regexBucketName.IsMatch(bucketName))
             {
                 isValid = true;
             }
