@@ -1178,10 +1178,8 @@ namespace AmazonS3Lib
                 }
             }
 
-            BucketGetResponse bucketGetResponse = new BucketGetResponse(name, prefix, marker, delimiter,
+            return new BucketGetResponse(name, prefix, marker, delimiter,
                maxKeys, isTruncated, nextMarker, s3ObjectInfoList, commonPrefixList);
-
-            return bucketGetResponse;
         }
         /// <summary>
         /// Creates the url for the request.
@@ -1357,8 +1355,7 @@ namespace AmazonS3Lib
                 string amazonResponseString = myStreamReader.ReadToEnd();
                 if (string.IsNullOrEmpty(amazonResponseString))
                 {
-                    AmazonException ex = new AmazonException("NoSuchKey", Resources.noSuchkeyMsg);
-                    throw ex;
+                    throw new AmazonException("NoSuchKey", Resources.noSuchkeyMsg);
                 }
             }
         }
