@@ -854,8 +854,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				this.lblBackupSize.Text = string.Empty;
 				this.qbBackupSize.Enabled = false;
-				WHSSharesInfo wHSSharesInfo = new WHSSharesInfo();
-				this.shares = wHSSharesInfo.GetShares();
+				this.shares = new WHSSharesInfo().GetShares();
 				if (this.shares.Length == 0)
 				{
 					this.chkEnableScheduleBckup.Enabled = false;
@@ -872,17 +871,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					this.flpSharedFloders.Controls.Clear();
 				}
-				string[] array = this.shares;
-				for (int i = 0; i < array.Length; i++)
+				foreach (string share in this.shares)
 				{
-					string text = array[i];
 					CheckBox checkBox = new CheckBox();
 					this.flpSharedFloders.Controls.Add(checkBox);
 					checkBox.CheckedChanged += new System.EventHandler(this.chkbox_CheckedChanged);
 					checkBox.AutoSize = false;
-					checkBox.Name = text;
+					checkBox.Name = share;
 					checkBox.Size = new System.Drawing.Size(150, 15);
-					checkBox.Text = text;
+					checkBox.Text = share;
 					checkBox.FlatStyle = FlatStyle.Flat;
 					checkBox.UseVisualStyleBackColor = true;
 				}
@@ -935,16 +932,14 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 						// pattern below never matches a name that reaches it.
 						if (this.txtBucketName.Text.Trim().Contains(".") || this.txtBucketName.Text.Trim().Contains("_"))
 						{
-							string message = Resources.invalidbucketSplCharsMsg;
-							this.DisplayInvalidBucketMessage(message);
+							this.DisplayInvalidBucketMessage(Resources.invalidbucketSplCharsMsg);
 							result = false;
 						}
 						else
 						{
 							if (this.txtBucketName.Text.Trim().Length < 3 || this.txtBucketName.Text.Trim().Length > 63)
 							{
-								string message2 = Resources.invalidbucketLengthMsg;
-								this.DisplayInvalidBucketMessage(message2);
+								this.DisplayInvalidBucketMessage(Resources.invalidbucketLengthMsg);
 								result = false;
 							}
 							else
@@ -954,8 +949,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 								// Uppercase input fails this check.
 								if (!this.bucketNameRegExSubDomain.IsMatch(this.txtBucketName.Text.Trim()))
 								{
-									string message3 = Resources.invalidbucketUpperCharsMsg;
-									this.DisplayInvalidBucketMessage(message3);
+									this.DisplayInvalidBucketMessage(Resources.invalidbucketUpperCharsMsg);
 									result = false;
 								}
 								else
@@ -1008,11 +1002,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			string scheduleShares = this.backupConfigSettings.ScheduleShares.Trim();
 			if (!string.IsNullOrEmpty(scheduleShares))
 			{
-				string[] array = scheduleShares.Split(",".ToCharArray());
-				for (int i = 0; i < array.Length; i++)
+				foreach (string share in scheduleShares.Split(",".ToCharArray()))
 				{
-					object value = array[i];
-					this.CheckSelectedShare(value.ToString().Trim());
+					this.CheckSelectedShare(share.Trim());
 				}
 			}
 			this.LoadScheduleTime();
@@ -1041,18 +1033,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		{
 			if (!string.IsNullOrEmpty(this.backupConfigSettings.ScheduleStartTime))
 			{
-				string[] array = this.backupConfigSettings.ScheduleStartTime.Split(":".ToCharArray());
-				if (array.Length > 0)
+				string[] startTimeParts = this.backupConfigSettings.ScheduleStartTime.Split(":".ToCharArray());
+				if (startTimeParts.Length > 0)
 				{
-					this.cmbStartHH.SelectedItem = array[0];
+					this.cmbStartHH.SelectedItem = startTimeParts[0];
 				}
-				if (array.Length > 1)
+				if (startTimeParts.Length > 1)
 				{
-					string[] array2 = array[1].Split(" ".ToCharArray());
-					if (array2.Length > 1)
+					string[] startMinuteAndMeridian = startTimeParts[1].Split(" ".ToCharArray());
+					if (startMinuteAndMeridian.Length > 1)
 					{
-						this.cmbStartMM.SelectedItem = array2[0];
-						this.cmbStartFormat.SelectedItem = array2[1];
+						this.cmbStartMM.SelectedItem = startMinuteAndMeridian[0];
+						this.cmbStartFormat.SelectedItem = startMinuteAndMeridian[1];
 					}
 				}
 			}
@@ -1064,18 +1056,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			}
 			if (!string.IsNullOrEmpty(this.backupConfigSettings.ScheduleEndTime))
 			{
-				string[] array3 = this.backupConfigSettings.ScheduleEndTime.Split(":".ToCharArray());
-				if (array3.Length > 0)
+				string[] endTimeParts = this.backupConfigSettings.ScheduleEndTime.Split(":".ToCharArray());
+				if (endTimeParts.Length > 0)
 				{
-					this.cmbEndHH.SelectedItem = array3[0];
+					this.cmbEndHH.SelectedItem = endTimeParts[0];
 				}
-				if (array3.Length > 1)
+				if (endTimeParts.Length > 1)
 				{
-					string[] array4 = array3[1].Split(" ".ToCharArray());
-					if (array4.Length > 1)
+					string[] endMinuteAndMeridian = endTimeParts[1].Split(" ".ToCharArray());
+					if (endMinuteAndMeridian.Length > 1)
 					{
-						this.cmbEndMM.SelectedItem = array4[0];
-						this.cmbEndFormat.SelectedItem = array4[1];
+						this.cmbEndMM.SelectedItem = endMinuteAndMeridian[0];
+						this.cmbEndFormat.SelectedItem = endMinuteAndMeridian[1];
 						return;
 					}
 				}
@@ -1105,19 +1097,19 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void SaveScheduleSettings()
 		{
-			string text = string.Empty;
+			string scheduleShares = string.Empty;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
 			{
 				if (checkBox.Checked)
 				{
-					text = text + checkBox.Name + ",";
+					scheduleShares = scheduleShares + checkBox.Name + ",";
 				}
 			}
-			if (text.Length > 0)
+			if (scheduleShares.Length > 0)
 			{
-				text = text.Remove(text.Length - 1, 1);
+				scheduleShares = scheduleShares.Remove(scheduleShares.Length - 1, 1);
 			}
-			this.backupConfigSettings.ScheduleShares = text;
+			this.backupConfigSettings.ScheduleShares = scheduleShares;
 			if (this.cmbStartHH.SelectedItem != null && this.cmbStartMM.SelectedItem != null && this.cmbStartFormat.SelectedItem != null)
 			{
 				this.backupConfigSettings.ScheduleStartTime = string.Concat(new string[]
@@ -1262,21 +1254,21 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		private void DisableSelectAllAndClearAll()
 		{
 			int count = this.flpSharedFloders.Controls.Count;
-			int num = 0;
+			int checkedCount = 0;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
 			{
 				if (checkBox.Checked)
 				{
 					this.qbBackupSize.Enabled = true;
 					this.qbClearAll.Enabled = true;
-					num++;
+					checkedCount++;
 				}
 			}
-			if (num == count)
+			if (checkedCount == count)
 			{
 				this.qbSelectAll.Enabled = false;
 			}
-			if (num == 0)
+			if (checkedCount == 0)
 			{
 				this.qbClearAll.Enabled = false;
 			}
@@ -1347,13 +1339,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			DailyTrigger dailyTrigger = null;
 			try
 			{
-				string text = "";
+				string nextRunTime = "";
 				task = scheduledTasks.OpenTask("IXVEVO Backup Scheduler");
 				if (task == null)
 				{
-					string name = System.Reflection.Assembly.GetExecutingAssembly().Location;
-					string text2 = Path.GetDirectoryName(name) + "\\HPBackupSchedulingManager.exe";
-					string applicationName = text2;
+					string applicationName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\HPBackupSchedulingManager.exe";
 					task = scheduledTasks.CreateTask("IXVEVO Backup Scheduler");
 					task.ApplicationName = applicationName;
 					task.Comment = "IXVEVO Backup Scheduler";
@@ -1366,11 +1356,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				task.Save();
 				// The next run time is formatted with a fixed en-US culture, so the stored text
 				// does not depend on the server's regional settings.
-				text = task.NextRunTime.ToString("f", CultureInfo.CreateSpecificCulture("en-US"));
+				nextRunTime = task.NextRunTime.ToString("f", CultureInfo.CreateSpecificCulture("en-US"));
 				task.Close();
 				task = null;
 				workStatusLog.LoadStatusInfo();
-				workStatusLog.NextScheduleBackupTime = text;
+				workStatusLog.NextScheduleBackupTime = nextRunTime;
 				workStatusLog.SaveStatusInfo();
 			}
 			catch (Exception exception)
@@ -1415,18 +1405,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				strStartHour = "00";
 			}
-			int num;
+			int hour;
 			// Adding 12 only for PM hours other than 12 keeps the result in the range 0 to 23.
 			if (strStartTimeMeridian.ToLower() == "pm" && strStartHour != "12")
 			{
-				num = System.Convert.ToInt16(strStartHour) + 12;
+				hour = System.Convert.ToInt16(strStartHour) + 12;
 			}
 			else
 			{
-				num = System.Convert.ToInt16(strStartHour);
+				hour = System.Convert.ToInt16(strStartHour);
 			}
-			int num2 = System.Convert.ToInt16(strStartMinute);
-			return new DailyTrigger((short)num, (short)num2);
+			int minute = System.Convert.ToInt16(strStartMinute);
+			return new DailyTrigger((short)hour, (short)minute);
 		}
 		public string TabText
 		{
@@ -1618,7 +1608,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
-			List<string> list = new List<string>();
+			List<string> checkedShares = new List<string>();
 			base.Invoke(new MethodInvoker(delegate
 			{
 				this.qbBackupSize.Enabled = false;
@@ -1626,15 +1616,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					if (checkBox.Checked)
 					{
-						list.Add(checkBox.Text);
+						checkedShares.Add(checkBox.Text);
 					}
 				}
 			}));
-			WHSSharesInfo wHSSharesInfo = new WHSSharesInfo();
-			string[] sharePaths = wHSSharesInfo.GetSharePaths(list.ToArray());
-			long num = 0L;
-			long num2 = BackupUtils.GetBackupSize(sharePaths, out num);
-			e.Result = num2;
+			string[] sharePaths = new WHSSharesInfo().GetSharePaths(checkedShares.ToArray());
+			long filesCount = 0L;
+			e.Result = BackupUtils.GetBackupSize(sharePaths, out filesCount);
 		}
 		/// <summary>
 		/// The button is re-enabled whether the work finished, was cancelled, or failed.
@@ -1642,7 +1630,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			long num = 0L;
+			long backupSize = 0L;
 			if (e.Cancelled)
 			{
 				this.lblBackupSize.Text = string.Empty;
@@ -1657,8 +1645,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					if (e.Result != null)
 					{
-						num = (long)e.Result;
-						this.lblBackupSize.Text = BackupUtils.GetFormatedSize(num);
+						backupSize = (long)e.Result;
+						this.lblBackupSize.Text = BackupUtils.GetFormatedSize(backupSize);
 					}
 				}
 			}
@@ -1702,9 +1690,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void lblBucketInfo_MouseHover(object sender, System.EventArgs e)
 		{
-			string text = Resources.bucketInfoMsg;
-			text = text.Replace("\\n", System.Environment.NewLine);
-			this.ttBucketInfo.SetToolTip(this.lblBucketInfo, text);
+			string bucketInfo = Resources.bucketInfoMsg;
+			bucketInfo = bucketInfo.Replace("\\n", System.Environment.NewLine);
+			this.ttBucketInfo.SetToolTip(this.lblBucketInfo, bucketInfo);
 		}
 	}
 }
