@@ -1002,7 +1002,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			string scheduleShares = this.backupConfigSettings.ScheduleShares.Trim();
 			if (!string.IsNullOrEmpty(scheduleShares))
 			{
-				foreach (string share in scheduleShares.Split(",".ToCharArray()))
+				foreach (string share in scheduleShares.Split(comma.ToCharArray()))
 				{
 					this.CheckSelectedShare(share.Trim());
 				}
@@ -1102,7 +1102,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				if (checkBox.Checked)
 				{
-					scheduleShares = scheduleShares + checkBox.Name + ",";
+					scheduleShares = scheduleShares + checkBox.Name + comma;
 				}
 			}
 			if (scheduleShares.Length > 0)
@@ -1166,7 +1166,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				if (e.Button == MouseButtons.Left)
 				{
-					this.iConsoleServices.OpenUrl("http://www.amazon.com/s3");
+					this.iConsoleServices.OpenUrl(amazonS3Url);
 				}
 			}
 			catch (Exception exception)
@@ -1181,7 +1181,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				if (e.Button == MouseButtons.Left)
 				{
-					this.iConsoleServices.OpenUrl("https://aws-portal.amazon.com/gp/aws/developer/account/index.html?action=access-key");
+					this.iConsoleServices.OpenUrl(amazonS3GetKeysUrl);
 				}
 			}
 			catch (Exception exception)
@@ -1691,7 +1691,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		private void lblBucketInfo_MouseHover(object sender, System.EventArgs e)
 		{
 			string bucketInfo = Resources.bucketInfoMsg;
-			bucketInfo = bucketInfo.Replace("\\n", System.Environment.NewLine);
+			bucketInfo = bucketInfo.Replace(bSlashN, System.Environment.NewLine);
 			this.ttBucketInfo.SetToolTip(this.lblBucketInfo, bucketInfo);
 		}
 	}
