@@ -811,12 +811,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				// can pass the lowercase-only validation.
 				if (string.IsNullOrEmpty(this.backupConfigSettings.BucketName))
 				{
-					this.txtBucketName.Text = "default";
+					this.txtBucketName.Text = BackupUtils.DefaultBucket;
 					this.chkDefaultBucket.Checked = true;
 				}
 				else
 				{
-					this.chkDefaultBucket.Checked = (this.backupConfigSettings.BucketName.ToLower() == "default");
+					this.chkDefaultBucket.Checked = (this.backupConfigSettings.BucketName.ToLower() == BackupUtils.DefaultBucket);
 					this.txtBucketName.Text = this.backupConfigSettings.BucketName.ToLower();
 				}
 				this.LoadScheduleSettings();
@@ -1213,7 +1213,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			this.txtBucketName.Text = string.Empty;
 			if (this.chkDefaultBucket.Checked)
 			{
-				this.txtBucketName.Text = "default";
+				this.txtBucketName.Text = BackupUtils.DefaultBucket;
 			}
 			else
 			{
@@ -1340,13 +1340,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			try
 			{
 				string nextRunTime = "";
-				task = scheduledTasks.OpenTask("IXVEVO Backup Scheduler");
+				task = scheduledTasks.OpenTask(BackupUtils.SchBackupTask);
 				if (task == null)
 				{
-					string applicationName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\HPBackupSchedulingManager.exe";
-					task = scheduledTasks.CreateTask("IXVEVO Backup Scheduler");
+					string applicationName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + BackupUtils.SchBackupApp;
+					task = scheduledTasks.CreateTask(BackupUtils.SchBackupTask);
 					task.ApplicationName = applicationName;
-					task.Comment = "IXVEVO Backup Scheduler";
+					task.Comment = BackupUtils.SchBackupTask;
 				}
 				dailyTrigger = this.CreateTriggerAsPerTime(dailyTrigger, strStartHour, strStartMinute, strStartMeridian);
 				// Triggers are added to whatever the opened task already holds. Commit deletes the
@@ -1381,7 +1381,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			ScheduledTasks scheduledTasks = new ScheduledTasks();
 			try
 			{
-				scheduledTasks.DeleteTask("IXVEVO Backup Scheduler");
+				scheduledTasks.DeleteTask(BackupUtils.SchBackupTask);
 			}
 			catch (Exception exception)
 			{
