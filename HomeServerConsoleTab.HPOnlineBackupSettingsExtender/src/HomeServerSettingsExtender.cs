@@ -1112,25 +1112,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			this.backupConfigSettings.ScheduleShares = scheduleShares;
 			if (this.cmbStartHH.SelectedItem != null && this.cmbStartMM.SelectedItem != null && this.cmbStartFormat.SelectedItem != null)
 			{
-				this.backupConfigSettings.ScheduleStartTime = string.Concat(new string[]
-				{
-					this.cmbStartHH.SelectedItem.ToString(),
-					":",
-					this.cmbStartMM.SelectedItem.ToString(),
-					" ",
-					this.cmbStartFormat.SelectedItem.ToString()
-				});
+				this.backupConfigSettings.ScheduleStartTime = this.cmbStartHH.SelectedItem.ToString() + ":" + this.cmbStartMM.SelectedItem.ToString() + " " + this.cmbStartFormat.SelectedItem.ToString();
 			}
 			if (this.cmbEndHH.SelectedItem != null && this.cmbEndMM.SelectedItem != null && this.cmbEndFormat.SelectedItem != null)
 			{
-				this.backupConfigSettings.ScheduleEndTime = string.Concat(new string[]
-				{
-					this.cmbEndHH.SelectedItem.ToString(),
-					":",
-					this.cmbEndMM.SelectedItem.ToString(),
-					" ",
-					this.cmbEndFormat.SelectedItem.ToString()
-				});
+				this.backupConfigSettings.ScheduleEndTime = this.cmbEndHH.SelectedItem.ToString() + ":" + this.cmbEndMM.SelectedItem.ToString() + " " + this.cmbEndFormat.SelectedItem.ToString();
 			}
 			this.backupConfigSettings.EnableScheduleBackup = System.Convert.ToBoolean(this.chkEnableScheduleBckup.CheckState);
 		}
