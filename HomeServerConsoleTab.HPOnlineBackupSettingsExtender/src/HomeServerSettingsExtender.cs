@@ -1338,7 +1338,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				// Triggers are added to whatever the opened task already holds. Commit deletes the
 				// task first, so each save starts from a fresh task with a single trigger.
 				task.Triggers.Add(dailyTrigger);
-				task.SetAccountInformation("", (string)null);
+				task.SetAccountInformation("", null);
 				task.Save();
 				// The next run time is formatted with a fixed en-US culture, so the stored text
 				// does not depend on the server's regional settings.
