@@ -1222,16 +1222,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void chkbox_CheckedChanged(object sender, System.EventArgs e)
 		{
-			 if (this.controlsLoaded)
-			 {
-			 	this.valuesChanged = true;
-			 	this.iConsoleServices.EnableSettingsApply();
-			 }
-			 this.qbBackupSize.Enabled = false;
-			 this.qbClearAll.Enabled = false;
-			 this.qbSelectAll.Enabled = true;
-			 this.lblBackupSize.Text = string.Empty;
-			 this.DisableSelectAllAndClearAll();
+			if (this.controlsLoaded)
+			{
+				this.valuesChanged = true;
+				this.iConsoleServices.EnableSettingsApply();
+			}
+			this.qbBackupSize.Enabled = false;
+			this.qbClearAll.Enabled = false;
+			this.qbSelectAll.Enabled = true;
+			this.lblBackupSize.Text = string.Empty;
+			this.DisableSelectAllAndClearAll();
 		}
 		/// <summary>
 		/// Enables Backup Size and Clear All when any share is checked. Select All is disabled once
