@@ -1590,7 +1590,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		}
 		/// <summary>
 		/// This runs on a worker thread; it reads the checkbox states and sets a button's enabled
-		/// state on the window's thread. The result passed back is the total size in bytes as a long.
+		/// state on the window's thread. The result passed back is the total size in KB as a long.
 		/// </summary>
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
