@@ -1296,9 +1296,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				this.cmbEndMM.Enabled = true;
 				this.cmbEndFormat.Enabled = true;
 			}
-			this.EnableBackpSizeButton();
+			this.EnableBackupSizeButton();
 		}
-		private void EnableBackpSizeButton()
+		private void EnableBackupSizeButton()
 		{
 			this.qbBackupSize.Enabled = false;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
