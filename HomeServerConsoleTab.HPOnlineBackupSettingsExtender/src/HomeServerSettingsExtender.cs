@@ -811,12 +811,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				// can pass the lowercase-only validation.
 				if (string.IsNullOrEmpty(this.backupConfigSettings.BucketName))
 				{
-					this.txtBucketName.Text = "default";
+					this.txtBucketName.Text = BackupUtils.DefaultBucket;
 					this.chkDefaultBucket.Checked = true;
 				}
 				else
 				{
-					this.chkDefaultBucket.Checked = (this.backupConfigSettings.BucketName.ToLower() == "default");
+					this.chkDefaultBucket.Checked = (this.backupConfigSettings.BucketName.ToLower() == BackupUtils.DefaultBucket);
 					this.txtBucketName.Text = this.backupConfigSettings.BucketName.ToLower();
 				}
 				this.LoadScheduleSettings();
@@ -854,8 +854,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				this.lblBackupSize.Text = string.Empty;
 				this.qbBackupSize.Enabled = false;
-				WHSSharesInfo wHSSharesInfo = new WHSSharesInfo();
-				this.shares = wHSSharesInfo.GetShares();
+				this.shares = new WHSSharesInfo().GetShares();
 				if (this.shares.Length == 0)
 				{
 					this.chkEnableScheduleBckup.Enabled = false;
@@ -872,17 +871,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					this.flpSharedFloders.Controls.Clear();
 				}
-				string[] array = this.shares;
-				for (int i = 0; i < array.Length; i++)
+				foreach (string share in this.shares)
 				{
-					string text = array[i];
 					CheckBox checkBox = new CheckBox();
 					this.flpSharedFloders.Controls.Add(checkBox);
 					checkBox.CheckedChanged += new System.EventHandler(this.chkbox_CheckedChanged);
 					checkBox.AutoSize = false;
-					checkBox.Name = text;
+					checkBox.Name = share;
 					checkBox.Size = new System.Drawing.Size(150, 15);
-					checkBox.Text = text;
+					checkBox.Text = share;
 					checkBox.FlatStyle = FlatStyle.Flat;
 					checkBox.UseVisualStyleBackColor = true;
 				}
@@ -935,16 +932,14 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 						// pattern below never matches a name that reaches it.
 						if (this.txtBucketName.Text.Trim().Contains(".") || this.txtBucketName.Text.Trim().Contains("_"))
 						{
-							string message = Resources.invalidbucketSplCharsMsg;
-							this.DisplayInvalidBucketMessage(message);
+							this.DisplayInvalidBucketMessage(Resources.invalidbucketSplCharsMsg);
 							result = false;
 						}
 						else
 						{
 							if (this.txtBucketName.Text.Trim().Length < 3 || this.txtBucketName.Text.Trim().Length > 63)
 							{
-								string message2 = Resources.invalidbucketLengthMsg;
-								this.DisplayInvalidBucketMessage(message2);
+								this.DisplayInvalidBucketMessage(Resources.invalidbucketLengthMsg);
 								result = false;
 							}
 							else
@@ -954,8 +949,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 								// Uppercase input fails this check.
 								if (!this.bucketNameRegExSubDomain.IsMatch(this.txtBucketName.Text.Trim()))
 								{
-									string message3 = Resources.invalidbucketUpperCharsMsg;
-									this.DisplayInvalidBucketMessage(message3);
+									this.DisplayInvalidBucketMessage(Resources.invalidbucketUpperCharsMsg);
 									result = false;
 								}
 								else
@@ -1008,11 +1002,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			string scheduleShares = this.backupConfigSettings.ScheduleShares.Trim();
 			if (!string.IsNullOrEmpty(scheduleShares))
 			{
-				string[] array = scheduleShares.Split(",".ToCharArray());
-				for (int i = 0; i < array.Length; i++)
+				foreach (string share in scheduleShares.Split(comma.ToCharArray()))
 				{
-					object value = array[i];
-					this.CheckSelectedShare(value.ToString().Trim());
+					this.CheckSelectedShare(share.Trim());
 				}
 			}
 			this.LoadScheduleTime();
@@ -1041,18 +1033,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		{
 			if (!string.IsNullOrEmpty(this.backupConfigSettings.ScheduleStartTime))
 			{
-				string[] array = this.backupConfigSettings.ScheduleStartTime.Split(":".ToCharArray());
-				if (array.Length > 0)
+				string[] startTimeParts = this.backupConfigSettings.ScheduleStartTime.Split(":".ToCharArray());
+				if (startTimeParts.Length > 0)
 				{
-					this.cmbStartHH.SelectedItem = array[0];
+					this.cmbStartHH.SelectedItem = startTimeParts[0];
 				}
-				if (array.Length > 1)
+				if (startTimeParts.Length > 1)
 				{
-					string[] array2 = array[1].Split(" ".ToCharArray());
-					if (array2.Length > 1)
+					string[] startMinuteAndMeridian = startTimeParts[1].Split(" ".ToCharArray());
+					if (startMinuteAndMeridian.Length > 1)
 					{
-						this.cmbStartMM.SelectedItem = array2[0];
-						this.cmbStartFormat.SelectedItem = array2[1];
+						this.cmbStartMM.SelectedItem = startMinuteAndMeridian[0];
+						this.cmbStartFormat.SelectedItem = startMinuteAndMeridian[1];
 					}
 				}
 			}
@@ -1064,18 +1056,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			}
 			if (!string.IsNullOrEmpty(this.backupConfigSettings.ScheduleEndTime))
 			{
-				string[] array3 = this.backupConfigSettings.ScheduleEndTime.Split(":".ToCharArray());
-				if (array3.Length > 0)
+				string[] endTimeParts = this.backupConfigSettings.ScheduleEndTime.Split(":".ToCharArray());
+				if (endTimeParts.Length > 0)
 				{
-					this.cmbEndHH.SelectedItem = array3[0];
+					this.cmbEndHH.SelectedItem = endTimeParts[0];
 				}
-				if (array3.Length > 1)
+				if (endTimeParts.Length > 1)
 				{
-					string[] array4 = array3[1].Split(" ".ToCharArray());
-					if (array4.Length > 1)
+					string[] endMinuteAndMeridian = endTimeParts[1].Split(" ".ToCharArray());
+					if (endMinuteAndMeridian.Length > 1)
 					{
-						this.cmbEndMM.SelectedItem = array4[0];
-						this.cmbEndFormat.SelectedItem = array4[1];
+						this.cmbEndMM.SelectedItem = endMinuteAndMeridian[0];
+						this.cmbEndFormat.SelectedItem = endMinuteAndMeridian[1];
 						return;
 					}
 				}
@@ -1105,40 +1097,26 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void SaveScheduleSettings()
 		{
-			string text = string.Empty;
+			string scheduleShares = string.Empty;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
 			{
 				if (checkBox.Checked)
 				{
-					text = text + checkBox.Name + ",";
+					scheduleShares = scheduleShares + checkBox.Name + comma;
 				}
 			}
-			if (text.Length > 0)
+			if (scheduleShares.Length > 0)
 			{
-				text = text.Remove(text.Length - 1, 1);
+				scheduleShares = scheduleShares.Remove(scheduleShares.Length - 1, 1);
 			}
-			this.backupConfigSettings.ScheduleShares = text;
+			this.backupConfigSettings.ScheduleShares = scheduleShares;
 			if (this.cmbStartHH.SelectedItem != null && this.cmbStartMM.SelectedItem != null && this.cmbStartFormat.SelectedItem != null)
 			{
-				this.backupConfigSettings.ScheduleStartTime = string.Concat(new string[]
-				{
-					this.cmbStartHH.SelectedItem.ToString(),
-					":",
-					this.cmbStartMM.SelectedItem.ToString(),
-					" ",
-					this.cmbStartFormat.SelectedItem.ToString()
-				});
+				this.backupConfigSettings.ScheduleStartTime = this.cmbStartHH.SelectedItem.ToString() + ":" + this.cmbStartMM.SelectedItem.ToString() + " " + this.cmbStartFormat.SelectedItem.ToString();
 			}
 			if (this.cmbEndHH.SelectedItem != null && this.cmbEndMM.SelectedItem != null && this.cmbEndFormat.SelectedItem != null)
 			{
-				this.backupConfigSettings.ScheduleEndTime = string.Concat(new string[]
-				{
-					this.cmbEndHH.SelectedItem.ToString(),
-					":",
-					this.cmbEndMM.SelectedItem.ToString(),
-					" ",
-					this.cmbEndFormat.SelectedItem.ToString()
-				});
+				this.backupConfigSettings.ScheduleEndTime = this.cmbEndHH.SelectedItem.ToString() + ":" + this.cmbEndMM.SelectedItem.ToString() + " " + this.cmbEndFormat.SelectedItem.ToString();
 			}
 			this.backupConfigSettings.EnableScheduleBackup = System.Convert.ToBoolean(this.chkEnableScheduleBckup.CheckState);
 		}
@@ -1174,7 +1152,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				if (e.Button == MouseButtons.Left)
 				{
-					this.iConsoleServices.OpenUrl("http://www.amazon.com/s3");
+					this.iConsoleServices.OpenUrl(amazonS3Url);
 				}
 			}
 			catch (Exception exception)
@@ -1189,7 +1167,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				if (e.Button == MouseButtons.Left)
 				{
-					this.iConsoleServices.OpenUrl("https://aws-portal.amazon.com/gp/aws/developer/account/index.html?action=access-key");
+					this.iConsoleServices.OpenUrl(amazonS3GetKeysUrl);
 				}
 			}
 			catch (Exception exception)
@@ -1221,7 +1199,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			this.txtBucketName.Text = string.Empty;
 			if (this.chkDefaultBucket.Checked)
 			{
-				this.txtBucketName.Text = "default";
+				this.txtBucketName.Text = BackupUtils.DefaultBucket;
 			}
 			else
 			{
@@ -1244,16 +1222,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void chkbox_CheckedChanged(object sender, System.EventArgs e)
 		{
-			 if (this.controlsLoaded)
-			 {
-			 	this.valuesChanged = true;
-			 	this.iConsoleServices.EnableSettingsApply();
-			 }
-			 this.qbBackupSize.Enabled = false;
-			 this.qbClearAll.Enabled = false;
-			 this.qbSelectAll.Enabled = true;
-			 this.lblBackupSize.Text = string.Empty;
-			 this.DisableSelectAllAndClearAll();
+			if (this.controlsLoaded)
+			{
+				this.valuesChanged = true;
+				this.iConsoleServices.EnableSettingsApply();
+			}
+			this.qbBackupSize.Enabled = false;
+			this.qbClearAll.Enabled = false;
+			this.qbSelectAll.Enabled = true;
+			this.lblBackupSize.Text = string.Empty;
+			this.DisableSelectAllAndClearAll();
 		}
 		/// <summary>
 		/// Enables Backup Size and Clear All when any share is checked. Select All is disabled once
@@ -1262,21 +1240,21 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		private void DisableSelectAllAndClearAll()
 		{
 			int count = this.flpSharedFloders.Controls.Count;
-			int num = 0;
+			int checkedCount = 0;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
 			{
 				if (checkBox.Checked)
 				{
 					this.qbBackupSize.Enabled = true;
 					this.qbClearAll.Enabled = true;
-					num++;
+					checkedCount++;
 				}
 			}
-			if (num == count)
+			if (checkedCount == count)
 			{
 				this.qbSelectAll.Enabled = false;
 			}
-			if (num == 0)
+			if (checkedCount == 0)
 			{
 				this.qbClearAll.Enabled = false;
 			}
@@ -1318,9 +1296,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				this.cmbEndMM.Enabled = true;
 				this.cmbEndFormat.Enabled = true;
 			}
-			this.EnableBackpSizeButton();
+			this.EnableBackupSizeButton();
 		}
-		private void EnableBackpSizeButton()
+		private void EnableBackupSizeButton()
 		{
 			this.qbBackupSize.Enabled = false;
 			foreach (CheckBox checkBox in this.flpSharedFloders.Controls)
@@ -1347,30 +1325,28 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			DailyTrigger dailyTrigger = null;
 			try
 			{
-				string text = "";
-				task = scheduledTasks.OpenTask("IXVEVO Backup Scheduler");
+				string nextRunTime = "";
+				task = scheduledTasks.OpenTask(BackupUtils.SchBackupTask);
 				if (task == null)
 				{
-					string name = System.Reflection.Assembly.GetExecutingAssembly().Location;
-					string text2 = Path.GetDirectoryName(name) + "\\HPBackupSchedulingManager.exe";
-					string applicationName = text2;
-					task = scheduledTasks.CreateTask("IXVEVO Backup Scheduler");
+					string applicationName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + BackupUtils.SchBackupApp;
+					task = scheduledTasks.CreateTask(BackupUtils.SchBackupTask);
 					task.ApplicationName = applicationName;
-					task.Comment = "IXVEVO Backup Scheduler";
+					task.Comment = BackupUtils.SchBackupTask;
 				}
 				dailyTrigger = this.CreateTriggerAsPerTime(dailyTrigger, strStartHour, strStartMinute, strStartMeridian);
 				// Triggers are added to whatever the opened task already holds. Commit deletes the
 				// task first, so each save starts from a fresh task with a single trigger.
 				task.Triggers.Add(dailyTrigger);
-				task.SetAccountInformation("", (string)null);
+				task.SetAccountInformation("", null);
 				task.Save();
 				// The next run time is formatted with a fixed en-US culture, so the stored text
 				// does not depend on the server's regional settings.
-				text = task.NextRunTime.ToString("f", CultureInfo.CreateSpecificCulture("en-US"));
+				nextRunTime = task.NextRunTime.ToString("f", CultureInfo.CreateSpecificCulture("en-US"));
 				task.Close();
 				task = null;
 				workStatusLog.LoadStatusInfo();
-				workStatusLog.NextScheduleBackupTime = text;
+				workStatusLog.NextScheduleBackupTime = nextRunTime;
 				workStatusLog.SaveStatusInfo();
 			}
 			catch (Exception exception)
@@ -1391,7 +1367,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			ScheduledTasks scheduledTasks = new ScheduledTasks();
 			try
 			{
-				scheduledTasks.DeleteTask("IXVEVO Backup Scheduler");
+				scheduledTasks.DeleteTask(BackupUtils.SchBackupTask);
 			}
 			catch (Exception exception)
 			{
@@ -1415,18 +1391,18 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 			{
 				strStartHour = "00";
 			}
-			int num;
+			int hour;
 			// Adding 12 only for PM hours other than 12 keeps the result in the range 0 to 23.
 			if (strStartTimeMeridian.ToLower() == "pm" && strStartHour != "12")
 			{
-				num = System.Convert.ToInt16(strStartHour) + 12;
+				hour = System.Convert.ToInt16(strStartHour) + 12;
 			}
 			else
 			{
-				num = System.Convert.ToInt16(strStartHour);
+				hour = System.Convert.ToInt16(strStartHour);
 			}
-			int num2 = System.Convert.ToInt16(strStartMinute);
-			return new DailyTrigger((short)num, (short)num2);
+			int minute = System.Convert.ToInt16(strStartMinute);
+			return new DailyTrigger((short)hour, (short)minute);
 		}
 		public string TabText
 		{
@@ -1614,11 +1590,11 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		}
 		/// <summary>
 		/// This runs on a worker thread; it reads the checkbox states and sets a button's enabled
-		/// state on the window's thread. The result passed back is the total size in bytes as a long.
+		/// state on the window's thread. The result passed back is the total size in KB as a long.
 		/// </summary>
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
-			List<string> list = new List<string>();
+			List<string> checkedShares = new List<string>();
 			base.Invoke(new MethodInvoker(delegate
 			{
 				this.qbBackupSize.Enabled = false;
@@ -1626,15 +1602,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					if (checkBox.Checked)
 					{
-						list.Add(checkBox.Text);
+						checkedShares.Add(checkBox.Text);
 					}
 				}
 			}));
-			WHSSharesInfo wHSSharesInfo = new WHSSharesInfo();
-			string[] sharePaths = wHSSharesInfo.GetSharePaths(list.ToArray());
-			long num = 0L;
-			long num2 = BackupUtils.GetBackupSize(sharePaths, out num);
-			e.Result = num2;
+			string[] sharePaths = new WHSSharesInfo().GetSharePaths(checkedShares.ToArray());
+			long filesCount = 0L;
+			e.Result = BackupUtils.GetBackupSize(sharePaths, out filesCount);
 		}
 		/// <summary>
 		/// The button is re-enabled whether the work finished, was cancelled, or failed.
@@ -1642,7 +1616,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			long num = 0L;
+			long backupSize = 0L;
 			if (e.Cancelled)
 			{
 				this.lblBackupSize.Text = string.Empty;
@@ -1657,8 +1631,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 				{
 					if (e.Result != null)
 					{
-						num = (long)e.Result;
-						this.lblBackupSize.Text = BackupUtils.GetFormatedSize(num);
+						backupSize = (long)e.Result;
+						this.lblBackupSize.Text = BackupUtils.GetFormatedSize(backupSize);
 					}
 				}
 			}
@@ -1702,9 +1676,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackupSettingsExtend
 		/// </summary>
 		private void lblBucketInfo_MouseHover(object sender, System.EventArgs e)
 		{
-			string text = Resources.bucketInfoMsg;
-			text = text.Replace("\\n", System.Environment.NewLine);
-			this.ttBucketInfo.SetToolTip(this.lblBucketInfo, text);
+			string bucketInfo = Resources.bucketInfoMsg;
+			bucketInfo = bucketInfo.Replace(bSlashN, System.Environment.NewLine);
+			this.ttBucketInfo.SetToolTip(this.lblBucketInfo, bucketInfo);
 		}
 	}
 }
