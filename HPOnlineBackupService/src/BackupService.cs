@@ -64,13 +64,13 @@ namespace HPOnlineBackupService
         {
 
             StatusInfo info = new StatusInfo();
-            string str = Properties.Resources.connFailedMsg;
-            info.statusMessage = str;
-            info.progressMessage = str;
+            string message = Properties.Resources.connFailedMsg;
+            info.statusMessage = message;
+            info.progressMessage = message;
             info.workStatus = (HPOnlineBackupManager.WorkStatus)Enum_Work_Status.WORK_STATUS_FAILED;
             info.workType = (HPOnlineBackupManager.WorkType)Enum_Work_Type.WORK_TYPE_NONE;
             backupServer.SendStatus(info);
-            hpLog.Info(str);
+            hpLog.Info(message);
 
             RemotingServices.Disconnect(this.backupServer);
         }
@@ -94,11 +94,11 @@ namespace HPOnlineBackupService
         void initRemoting()
         {
 
-            string pathToExe = Assembly.GetExecutingAssembly().Location + ".config";
+            string configPath = Assembly.GetExecutingAssembly().Location + ".config";
 
             IDictionary props = new Hashtable();
             XmlDocument doc = new XmlDocument();
-            doc.Load(pathToExe);
+            doc.Load(configPath);
             XmlNode channelNode = doc.SelectSingleNode("//channel");
             props["portName"] = channelNode.Attributes["portName"].Value;
             props["typeFilterLevel"] = "Full";
