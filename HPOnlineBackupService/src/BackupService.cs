@@ -141,20 +141,20 @@ namespace HPOnlineBackupService
 
                     if (!string.IsNullOrEmpty(backupScheduler.ScheduleStartTime))
                     {
-                        string[] tempTime = backupScheduler.ScheduleStartTime.Split(":".ToCharArray());
+                        string[] timeParts = backupScheduler.ScheduleStartTime.Split(":".ToCharArray());
 
-                        if (tempTime.Length > 0)
+                        if (timeParts.Length > 0)
                         {
-                            hr = tempTime[0];
+                            hr = timeParts[0];
                         }
-                        if (tempTime.Length > 1)
+                        if (timeParts.Length > 1)
                         {
 
-                            string[] tempTime1 = tempTime[1].Split(" ".ToCharArray());
-                            if (tempTime1.Length > 1)
+                            string[] minuteParts = timeParts[1].Split(" ".ToCharArray());
+                            if (minuteParts.Length > 1)
                             {
-                                min = tempTime1[0];
-                                ampm = tempTime1[1];
+                                min = minuteParts[0];
+                                ampm = minuteParts[1];
                             }
                         }
                     }
