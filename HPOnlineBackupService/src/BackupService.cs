@@ -128,10 +128,10 @@ namespace HPOnlineBackupService
 
         private void CreateScheduledBackup()
         {
-            BackupConfigSettings backupScheduler = new BackupConfigSettings();
-            backupScheduler.LoadSettings();
+            BackupConfigSettings backupSettings = new BackupConfigSettings();
+            backupSettings.LoadSettings();
 
-            if (!string.IsNullOrEmpty(backupScheduler.EnableScheduleBackup.ToString()) && backupScheduler.EnableScheduleBackup)
+            if (!string.IsNullOrEmpty(backupSettings.EnableScheduleBackup.ToString()) && backupSettings.EnableScheduleBackup)
             {
                 if (!ScheduledTaskUtils.ScheduledTaskExists("IXVEVO Backup Scheduler"))
                 {
@@ -139,9 +139,9 @@ namespace HPOnlineBackupService
 
                     hr = min = ampm = string.Empty;
 
-                    if (!string.IsNullOrEmpty(backupScheduler.ScheduleStartTime))
+                    if (!string.IsNullOrEmpty(backupSettings.ScheduleStartTime))
                     {
-                        string[] timeParts = backupScheduler.ScheduleStartTime.Split(":".ToCharArray());
+                        string[] timeParts = backupSettings.ScheduleStartTime.Split(":".ToCharArray());
 
                         if (timeParts.Length > 0)
                         {
@@ -181,13 +181,13 @@ namespace HPOnlineBackupService
 
         private void StartScheduledBackup()
         {
-            BackupConfigSettings backupScheduler = new BackupConfigSettings();
-            backupScheduler.LoadSettings();
+            BackupConfigSettings backupSettings = new BackupConfigSettings();
+            backupSettings.LoadSettings();
 
-            if (!string.IsNullOrEmpty(backupScheduler.ScheduleEndTime.Trim()) && !string.IsNullOrEmpty(backupScheduler.ScheduleStartTime.Trim()))
+            if (!string.IsNullOrEmpty(backupSettings.ScheduleEndTime.Trim()) && !string.IsNullOrEmpty(backupSettings.ScheduleStartTime.Trim()))
             {
-                DateTime scheduleStartDate = Convert.ToDateTime(backupScheduler.ScheduleStartTime.Trim());
-                DateTime scheduleEndDate = Convert.ToDateTime(backupScheduler.ScheduleEndTime.Trim());
+                DateTime scheduleStartDate = Convert.ToDateTime(backupSettings.ScheduleStartTime.Trim());
+                DateTime scheduleEndDate = Convert.ToDateTime(backupSettings.ScheduleEndTime.Trim());
 
                 if (scheduleStartDate > scheduleEndDate)
                 {
