@@ -411,12 +411,12 @@ namespace HPOnlineBackupService
 		/// </summary>
 		/// <param name="statusInfo">statusInfo</param>
 		/// <param name="processMessage">process message</param>
-		private void SetPendingScheduleStatus(StatusInfo stausInfo, string processMessage, WorkType workType)
+		private void SetPendingScheduleStatus(StatusInfo statusInfo, string processMessage, WorkType workType)
 		{
-			stausInfo.progressMessage = processMessage;
-			stausInfo.statusMessage = processMessage;
-			stausInfo.workStatus = WorkStatus.Running;
-			stausInfo.workType = workType;
+			statusInfo.progressMessage = processMessage;
+			statusInfo.statusMessage = processMessage;
+			statusInfo.workStatus = WorkStatus.Running;
+			statusInfo.workType = workType;
 		}
 
 		/// <summary>
