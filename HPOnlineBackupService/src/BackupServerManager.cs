@@ -374,12 +374,12 @@ namespace HPOnlineBackupService
 		/// </summary>
 		private void LoadOnlineStorageSummary()
 		{
-			OnlineSummaryInfo OnlineSummaryInfo = new OnlineSummaryInfo();
+			OnlineSummaryInfo onlineSummaryInfo = new OnlineSummaryInfo();
 
 			try
 			{
-				OnlineSummaryInfo.LoadSummaryInfo();
-				OnlineStorageList tempOnlineStorageList = OnlineSummaryInfo.OnlineStorageListInfo;
+				onlineSummaryInfo.LoadSummaryInfo();
+				OnlineStorageList tempOnlineStorageList = onlineSummaryInfo.OnlineStorageListInfo;
 
 				// If the stored summary belongs to a different bucket, it is replaced with an
 				// empty one for the current bucket, so totals from different buckets do not mix.
@@ -401,7 +401,7 @@ namespace HPOnlineBackupService
 			}
 			finally
 			{
-				OnlineSummaryInfo = null;
+				onlineSummaryInfo = null;
 			}
 			
 		}
