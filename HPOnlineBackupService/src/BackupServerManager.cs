@@ -859,10 +859,10 @@ namespace HPOnlineBackupService
 					break;
 
 				// gets the root directory
-				DirectoryInfo drive = new DirectoryInfo(sharePath);
+				DirectoryInfo shareFolder = new DirectoryInfo(sharePath);
 
 				//Start uploading share
-				UploadShare(drive, e);
+				UploadShare(shareFolder, e);
 
 				//To stop scheduled backup at the given time
 				if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
