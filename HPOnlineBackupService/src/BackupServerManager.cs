@@ -979,7 +979,7 @@ namespace HPOnlineBackupService
 				}
 
 				//Process all files in current folder
-				foreach (FileInfo fileName in dir.GetFiles())
+				foreach (FileInfo file in dir.GetFiles())
 				{
 					if (IsCancelPending(e) || stopWorking)
 						return;
@@ -991,7 +991,7 @@ namespace HPOnlineBackupService
 						return;
 					}
 
-					UploadFile(fileName.FullName, e);
+					UploadFile(file.FullName, e);
 				}
 			}
 			catch (DirectoryNotFoundException ex)
