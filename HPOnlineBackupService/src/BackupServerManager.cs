@@ -730,28 +730,28 @@ namespace HPOnlineBackupService
 				// Each parent folder of a key is added as its own folder key, so that a restore
 				// creates the directories before their files. Example: "D/shares/Music/a/b.mp3"
 				// adds "D/shares/Music/a/".
-				string[] arraykey = key.Split("/".ToCharArray());
+				string[] keyParts = key.Split("/".ToCharArray());
 
 				//Minimum 'DeviceID/shares/sharename/'
-				if (arraykey.Length > 3)
+				if (keyParts.Length > 3)
 				{
 					int startIndex = 3;
-					string currentPath = arraykey[0] + "/" + arraykey[1] + "/" + arraykey[2] + "/";
+					string currentPath = keyParts[0] + "/" + keyParts[1] + "/" + keyParts[2] + "/";
 
 					// Under the users share the user's folder is part of the fixed prefix and is
 					// never added as a folder on its own.
-					if (arraykey[2].Equals(Properties.Resources.users, StringComparison.InvariantCultureIgnoreCase) && arraykey.Length > 4)
+					if (keyParts[2].Equals(Properties.Resources.users, StringComparison.InvariantCultureIgnoreCase) && keyParts.Length > 4)
 					{
-						currentPath += arraykey[3] + "/";
+						currentPath += keyParts[3] + "/";
 						startIndex++;
 					}
 
 					StringBuilder sb = new StringBuilder(currentPath);
 					// The loop stops at Length-2, so the last segment, the file name or the empty
 					// part after a trailing slash, is never added as a folder.
-					for (int i = startIndex; i <= (arraykey.Length - 2); i++)
+					for (int i = startIndex; i <= (keyParts.Length - 2); i++)
 					{
-						sb.Append(arraykey[i]);
+						sb.Append(keyParts[i]);
 						sb.Append("/");
 						if (!folderKeyList.ContainsKey(sb.ToString()))
 						{
