@@ -188,7 +188,7 @@ namespace HPOnlineBackupService
 		private bool overwriteFlag = false;
 
 		/// <summary>
-		/// Total file count
+		/// Files left to transfer
 		/// </summary>
 		private long filesCount = 0;
 
