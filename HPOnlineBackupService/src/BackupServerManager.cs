@@ -188,7 +188,7 @@ namespace HPOnlineBackupService
 		private bool overwriteFlag = false;
 
 		/// <summary>
-		/// Total file count
+		/// Files left to transfer
 		/// </summary>
 		private long filesCount = 0;
 
@@ -374,12 +374,12 @@ namespace HPOnlineBackupService
 		/// </summary>
 		private void LoadOnlineStorageSummary()
 		{
-			OnlineSummaryInfo OnlineSummaryInfo = new OnlineSummaryInfo();
+			OnlineSummaryInfo onlineSummaryInfo = new OnlineSummaryInfo();
 
 			try
 			{
-				OnlineSummaryInfo.LoadSummaryInfo();
-				OnlineStorageList tempOnlineStorageList = OnlineSummaryInfo.OnlineStorageListInfo;
+				onlineSummaryInfo.LoadSummaryInfo();
+				OnlineStorageList tempOnlineStorageList = onlineSummaryInfo.OnlineStorageListInfo;
 
 				// If the stored summary belongs to a different bucket, it is replaced with an
 				// empty one for the current bucket, so totals from different buckets do not mix.
@@ -401,7 +401,7 @@ namespace HPOnlineBackupService
 			}
 			finally
 			{
-				OnlineSummaryInfo = null;
+				onlineSummaryInfo = null;
 			}
 			
 		}
@@ -411,12 +411,12 @@ namespace HPOnlineBackupService
 		/// </summary>
 		/// <param name="statusInfo">statusInfo</param>
 		/// <param name="processMessage">process message</param>
-		private void SetPendingScheduleStatus(StatusInfo stausInfo, string processMessage, WorkType workType)
+		private void SetPendingScheduleStatus(StatusInfo statusInfo, string processMessage, WorkType workType)
 		{
-			stausInfo.progressMessage = processMessage;
-			stausInfo.statusMessage = processMessage;
-			stausInfo.workStatus = WorkStatus.Running;
-			stausInfo.workType = workType;
+			statusInfo.progressMessage = processMessage;
+			statusInfo.statusMessage = processMessage;
+			statusInfo.workStatus = WorkStatus.Running;
+			statusInfo.workType = workType;
 		}
 
 		/// <summary>
@@ -730,28 +730,28 @@ namespace HPOnlineBackupService
 				// Each parent folder of a key is added as its own folder key, so that a restore
 				// creates the directories before their files. Example: "D/shares/Music/a/b.mp3"
 				// adds "D/shares/Music/a/".
-				string[] arraykey = key.Split("/".ToCharArray());
+				string[] keyParts = key.Split("/".ToCharArray());
 
 				//Minimum 'DeviceID/shares/sharename/'
-				if (arraykey.Length > 3)
+				if (keyParts.Length > 3)
 				{
 					int startIndex = 3;
-					string currentPath = arraykey[0] + "/" + arraykey[1] + "/" + arraykey[2] + "/";
+					string currentPath = keyParts[0] + "/" + keyParts[1] + "/" + keyParts[2] + "/";
 
 					// Under the users share the user's folder is part of the fixed prefix and is
 					// never added as a folder on its own.
-					if (arraykey[2].Equals(Properties.Resources.users, StringComparison.InvariantCultureIgnoreCase) && arraykey.Length > 4)
+					if (keyParts[2].Equals(Properties.Resources.users, StringComparison.InvariantCultureIgnoreCase) && keyParts.Length > 4)
 					{
-						currentPath += arraykey[3] + "/";
+						currentPath += keyParts[3] + "/";
 						startIndex++;
 					}
 
 					StringBuilder sb = new StringBuilder(currentPath);
 					// The loop stops at Length-2, so the last segment, the file name or the empty
 					// part after a trailing slash, is never added as a folder.
-					for (int i = startIndex; i <= (arraykey.Length - 2); i++)
+					for (int i = startIndex; i <= (keyParts.Length - 2); i++)
 					{
-						sb.Append(arraykey[i]);
+						sb.Append(keyParts[i]);
 						sb.Append("/");
 						if (!folderKeyList.ContainsKey(sb.ToString()))
 						{
@@ -859,10 +859,10 @@ namespace HPOnlineBackupService
 					break;
 
 				// gets the root directory
-				DirectoryInfo drive = new DirectoryInfo(sharePath);
+				DirectoryInfo shareFolder = new DirectoryInfo(sharePath);
 
 				//Start uploading share
-				UploadShare(drive, e);
+				UploadShare(shareFolder, e);
 
 				//To stop scheduled backup at the given time
 				if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
@@ -979,7 +979,7 @@ namespace HPOnlineBackupService
 				}
 
 				//Process all files in current folder
-				foreach (FileInfo fileName in dir.GetFiles())
+				foreach (FileInfo file in dir.GetFiles())
 				{
 					if (IsCancelPending(e) || stopWorking)
 						return;
@@ -991,7 +991,7 @@ namespace HPOnlineBackupService
 						return;
 					}
 
-					UploadFile(fileName.FullName, e);
+					UploadFile(file.FullName, e);
 				}
 			}
 			catch (DirectoryNotFoundException ex)

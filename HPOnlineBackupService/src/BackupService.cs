@@ -64,13 +64,13 @@ namespace HPOnlineBackupService
         {
 
             StatusInfo info = new StatusInfo();
-            string str = Properties.Resources.connFailedMsg;
-            info.statusMessage = str;
-            info.progressMessage = str;
+            string message = Properties.Resources.connFailedMsg;
+            info.statusMessage = message;
+            info.progressMessage = message;
             info.workStatus = (HPOnlineBackupManager.WorkStatus)Enum_Work_Status.WORK_STATUS_FAILED;
             info.workType = (HPOnlineBackupManager.WorkType)Enum_Work_Type.WORK_TYPE_NONE;
             backupServer.SendStatus(info);
-            hpLog.Info(str);
+            hpLog.Info(message);
 
             RemotingServices.Disconnect(this.backupServer);
         }
@@ -94,11 +94,11 @@ namespace HPOnlineBackupService
         void initRemoting()
         {
 
-            string pathToExe = Assembly.GetExecutingAssembly().Location + ".config";
+            string configPath = Assembly.GetExecutingAssembly().Location + ".config";
 
             IDictionary props = new Hashtable();
             XmlDocument doc = new XmlDocument();
-            doc.Load(pathToExe);
+            doc.Load(configPath);
             XmlNode channelNode = doc.SelectSingleNode("//channel");
             props["portName"] = channelNode.Attributes["portName"].Value;
             props["typeFilterLevel"] = "Full";
@@ -128,10 +128,10 @@ namespace HPOnlineBackupService
 
         private void CreateScheduledBackup()
         {
-            BackupConfigSettings backupScheduler = new BackupConfigSettings();
-            backupScheduler.LoadSettings();
+            BackupConfigSettings backupSettings = new BackupConfigSettings();
+            backupSettings.LoadSettings();
 
-            if (!string.IsNullOrEmpty(backupScheduler.EnableScheduleBackup.ToString()) && backupScheduler.EnableScheduleBackup)
+            if (!string.IsNullOrEmpty(backupSettings.EnableScheduleBackup.ToString()) && backupSettings.EnableScheduleBackup)
             {
                 if (!ScheduledTaskUtils.ScheduledTaskExists("IXVEVO Backup Scheduler"))
                 {
@@ -139,22 +139,22 @@ namespace HPOnlineBackupService
 
                     hr = min = ampm = string.Empty;
 
-                    if (!string.IsNullOrEmpty(backupScheduler.ScheduleStartTime))
+                    if (!string.IsNullOrEmpty(backupSettings.ScheduleStartTime))
                     {
-                        string[] tempTime = backupScheduler.ScheduleStartTime.Split(":".ToCharArray());
+                        string[] timeParts = backupSettings.ScheduleStartTime.Split(":".ToCharArray());
 
-                        if (tempTime.Length > 0)
+                        if (timeParts.Length > 0)
                         {
-                            hr = tempTime[0];
+                            hr = timeParts[0];
                         }
-                        if (tempTime.Length > 1)
+                        if (timeParts.Length > 1)
                         {
 
-                            string[] tempTime1 = tempTime[1].Split(" ".ToCharArray());
-                            if (tempTime1.Length > 1)
+                            string[] minuteParts = timeParts[1].Split(" ".ToCharArray());
+                            if (minuteParts.Length > 1)
                             {
-                                min = tempTime1[0];
-                                ampm = tempTime1[1];
+                                min = minuteParts[0];
+                                ampm = minuteParts[1];
                             }
                         }
                     }
@@ -181,13 +181,13 @@ namespace HPOnlineBackupService
 
         private void StartScheduledBackup()
         {
-            BackupConfigSettings backupScheduler = new BackupConfigSettings();
-            backupScheduler.LoadSettings();
+            BackupConfigSettings backupSettings = new BackupConfigSettings();
+            backupSettings.LoadSettings();
 
-            if (!string.IsNullOrEmpty(backupScheduler.ScheduleEndTime.Trim()) && !string.IsNullOrEmpty(backupScheduler.ScheduleStartTime.Trim()))
+            if (!string.IsNullOrEmpty(backupSettings.ScheduleEndTime.Trim()) && !string.IsNullOrEmpty(backupSettings.ScheduleStartTime.Trim()))
             {
-                DateTime scheduleStartDate = Convert.ToDateTime(backupScheduler.ScheduleStartTime.Trim());
-                DateTime scheduleEndDate = Convert.ToDateTime(backupScheduler.ScheduleEndTime.Trim());
+                DateTime scheduleStartDate = Convert.ToDateTime(backupSettings.ScheduleStartTime.Trim());
+                DateTime scheduleEndDate = Convert.ToDateTime(backupSettings.ScheduleEndTime.Trim());
 
                 if (scheduleStartDate > scheduleEndDate)
                 {
