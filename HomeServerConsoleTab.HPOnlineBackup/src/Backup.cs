@@ -167,10 +167,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
             }));
 
             HPOnlineBackupManager.WHSSharesInfo whsShareInfo = new HPOnlineBackupManager.WHSSharesInfo();
-            string[] shares = whsShareInfo.GetSharePaths(list.ToArray());
+            string[] sharePaths = whsShareInfo.GetSharePaths(list.ToArray());
             long backupFilesCount = 0;
             // The file count is discarded.
-            long backupSize = HPOnlineBackupManager.BackupUtils.GetBackupSize(shares, out backupFilesCount);
+            long backupSize = HPOnlineBackupManager.BackupUtils.GetBackupSize(sharePaths, out backupFilesCount);
             e.Result = backupSize;
 
         }
