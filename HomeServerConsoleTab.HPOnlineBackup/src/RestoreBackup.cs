@@ -161,7 +161,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				if (arrNodes.Length > 2 && !string.IsNullOrEmpty(arrNodes[i]) && i != arrNodes.Length - 1 && i > 1)
 				{
-					tmpNode = CreateChaildNodes(tmpNode, arrNodes[i], i, objS3ObjectInfo);
+					tmpNode = CreateChildNodes(tmpNode, arrNodes[i], i, objS3ObjectInfo);
 				}
 			}
 		}
@@ -174,9 +174,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// <param name="folderLevel"></param>
 		/// <param name="objS3ObjectInfo"></param>
 		/// <returns></returns>
-		private CustomTreeNode CreateChaildNodes(CustomTreeNode parentNode, string folderName, int folderLevel, S3ObjectInfo objS3ObjectInfo)
+		private CustomTreeNode CreateChildNodes(CustomTreeNode parentNode, string folderName, int folderLevel, S3ObjectInfo objS3ObjectInfo)
 		{
-			CustomTreeNode tmpNode = GetChaildNode(parentNode, folderName, folderLevel);
+			CustomTreeNode tmpNode = GetChildNode(parentNode, folderName, folderLevel);
 			if (tmpNode == null)
 			{
 				tmpNode = new CustomTreeNode();
@@ -210,7 +210,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// <param name="folderName"></param>
 		/// <param name="folderLevel"></param>
 		/// <returns></returns>
-		private CustomTreeNode GetChaildNode(CustomTreeNode parentNode, string folderName, int folderLevel)
+		private CustomTreeNode GetChildNode(CustomTreeNode parentNode, string folderName, int folderLevel)
 		{
 			foreach (CustomTreeNode tmpNode in parentNode.Nodes)
 			{
@@ -347,7 +347,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					tmpNode.FileInfoNode = tNode.FileInfoNode;
 					tvwList.Nodes.Add(tmpNode);
 
-					AddChialdNodes(tmpNode, tNode);
+					AddChildNodes(tmpNode, tNode);
 				}
 			}
 			catch (Exception ex)
@@ -362,7 +362,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// </summary>
 		/// <param name="tvwNode"></param>
 		/// <param name="tnode"></param>
-		private void AddChialdNodes(CustomTreeNode tvwNode, CustomTreeNode tnode)
+		private void AddChildNodes(CustomTreeNode tvwNode, CustomTreeNode tnode)
 		{
 			foreach (CustomTreeNode tNode in tnode.Nodes)
 			{
@@ -373,7 +373,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 				tmpNode.FileInfoNode = tNode.FileInfoNode;
 				tvwNode.Nodes.Add(tmpNode);
 
-				AddChialdNodes(tmpNode, tNode);
+				AddChildNodes(tmpNode, tNode);
 			}
 		}
 
