@@ -128,15 +128,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 			if (arrNodes.Length > 2 && !string.IsNullOrEmpty(arrNodes[1]))
 			{
-				if (topNode != null && topNode.Name.Equals(arrNodes[1].ToString()))
+				if (topNode != null && topNode.Name.Equals(arrNodes[1]))
 				{
 					tmpNode = topNode;
 				}
 				else
 				{
 					topNode = new CustomTreeNode();
-					topNode.Name = arrNodes[1].ToString();
-					topNode.Text = arrNodes[1].ToString();
+					topNode.Name = arrNodes[1];
+					topNode.Text = arrNodes[1];
 					topNode.Tag = 1;
 					tvList.Nodes.Add(topNode);
 					tmpNode = topNode;
@@ -628,7 +628,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		{
 			lstFiles.Clear();
 			CheckTreeForRestore();
-			qbtnRestore.Enabled = lstFiles.Count > 0 ? true : false;
+			qbtnRestore.Enabled = lstFiles.Count > 0;
 		}
 
 		/// <summary>
