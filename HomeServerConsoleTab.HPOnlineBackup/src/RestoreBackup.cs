@@ -244,12 +244,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				objFileNode = new FilesNode();
 				objFileNode.FileName = tmpFile;
-				long fileSize = (long)Math.Ceiling(objS3ObjectInfo.Size / (double)(1024));
-				objFileNode.FileSize = fileSize;
+				objFileNode.FileSize = (long)Math.Ceiling(objS3ObjectInfo.Size / (double)(1024));
 				objFileNode.IsSelected = false;
 				objFileNode.KeyName = objS3ObjectInfo.Key;
-				string filePath = fileKey.Replace("HPOnlineBackup", "D:");
-				objFileNode.FilePath = filePath;
+				objFileNode.FilePath = fileKey.Replace("HPOnlineBackup", "D:");
 			}
 
 			return objFileNode;
@@ -397,8 +395,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			}
 			else
 			{
-				TreeView tView = (TreeView)e.Result;
-				UpdateUI(tView);
+				UpdateUI((TreeView)e.Result);
 				tsslProgressMessage.Text = string.Empty;
 				if (tvwList.Nodes.Count > 0)
 				{
@@ -429,7 +426,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 						item.Checked = tnode.Checked;
 					}
 				}
-				CheckItemsonClick((CustomTreeNode)e.Node);
+				CheckItemsonClick(tnode);
 
 				//Enable Restore button
 				if (e.Action == TreeViewAction.ByMouse || e.Action == TreeViewAction.ByKeyboard)
