@@ -500,7 +500,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 // The estimate arrives in whole seconds and TimeSpan counts 100-nanosecond ticks,
                 // so it is multiplied by 10,000,000. For example, 3725 seconds gives 1 hour, 2
                 // minutes and 5 seconds.
-                TimeSpan ts = new TimeSpan(estimatedTimeofCompletion * 10000000);
+                TimeSpan ts = new TimeSpan(estimatedTimeofCompletion * TimeSpan.TicksPerSecond);
                 // Leftover seconds are rounded into the minute count. Math.Round on a decimal
                 // rounds halves to even, so 90 seconds (1 min 30 s) shows 1 minute and 150 seconds
                 // (2 min 30 s) shows 2 minutes. At 59 min 45 s this gives 60, which is not carried
