@@ -326,8 +326,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 try{
                     // The size arrives as a string. If it is not numeric or overflows a long, the
                     // conversion throws and the size label is left empty.
-                    long BackupSize = Convert.ToInt64(statusInfo.lastBackupSize);
-                    lblLastBackupSize.Text = BackupUtils.GetFormatedSize(BackupSize);
+                    lblLastBackupSize.Text = BackupUtils.GetFormatedSize(Convert.ToInt64(statusInfo.lastBackupSize));
                 }
                 catch{
                     lblLastBackupSize.Text = string.Empty;
@@ -632,14 +631,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         /// </summary>
         private void bw_DoWork(object sender, DoWorkEventArgs e)
         {            
-            string LastUpdatedDate = string.Empty;
             string bucketName      = string.Empty;
             OnlineStorageList onlineStorageList = new OnlineStorageList();
 
             try
             {                
-                BackupConfigSettings configSetting;
-                configSetting = new BackupConfigSettings();
+                BackupConfigSettings configSetting = new BackupConfigSettings();
                 configSetting.LoadSettings();
 
                 string accessKey = configSetting.AmazonS3AccessKey;
@@ -655,8 +652,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                     {
                         onlineStorageList = BackupUtils.GetAmazonStorageInfo(accessKey, secreteKey, bucketName);
                         onlineStorageList.BucketName = bucketName;
-                        LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
-                        onlineStorageList.LastUpdatedDate = LastUpdatedDate;
+                        onlineStorageList.LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
                     }
                 }
                 else
@@ -707,8 +703,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         {
             OnlineStorageList onlineStorageList = new OnlineStorageList();
             onlineStorageList.BucketName = string.Empty;
-            string LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
-            onlineStorageList.LastUpdatedDate = LastUpdatedDate;
+            onlineStorageList.LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
             SaveOnlineSummaryInfo(onlineStorageList,true);
         }
 
@@ -853,7 +848,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         private void lnkShowLogs_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             bool visible = lstLogs.Visible;
-            if (visible == true)
+            if (visible)
             {
                 lnkShowLogs.Text = Properties.Resources.showLog;
             }
