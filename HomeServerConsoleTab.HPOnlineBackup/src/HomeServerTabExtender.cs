@@ -729,21 +729,21 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         private void DisplayOnlineSummaryInfo(OnlineStorageList onlineStorageList)
         {
             lvStorageSummaryList.Items.Clear();
-            long TotalSize = 0;
+            long totalSize = 0;
             // Each folder's size is added to the total. When the total is zero, no total is shown,
             // including for an empty list.
-            foreach (OnlineStorageObject obj in onlineStorageList.StorageObjectList)
+            foreach (OnlineStorageObject storageObject in onlineStorageList.StorageObjectList)
             {
-                ListViewItem item = new ListViewItem(obj.FoderName.Trim());
+                ListViewItem item = new ListViewItem(storageObject.FoderName.Trim());
 
-                string formatedsize = BackupUtils.GetFormatedSize(obj.Size);
-                TotalSize = TotalSize + obj.Size;
-                item.SubItems.Add(formatedsize.ToString());
+                string formatedsize = BackupUtils.GetFormatedSize(storageObject.Size);
+                totalSize = totalSize + storageObject.Size;
+                item.SubItems.Add(formatedsize);
                 lvStorageSummaryList.Items.Add(item);
 
             }
-            if (TotalSize != 0)
-                lblTotal.Text = BackupUtils.GetFormatedSize(TotalSize);
+            if (totalSize != 0)
+                lblTotal.Text = BackupUtils.GetFormatedSize(totalSize);
             else
                 lblTotal.Text = string.Empty;
         }
