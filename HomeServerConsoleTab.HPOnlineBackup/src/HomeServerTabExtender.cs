@@ -229,7 +229,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         }
         #endregion
 
-        #region Default Csontructor
+        #region Default Constructor
         /// <summary>
         /// This constructor leaves the console services null. GetHelp checks for that before using
         /// them.
