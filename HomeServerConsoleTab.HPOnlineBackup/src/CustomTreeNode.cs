@@ -9,12 +9,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
     /// </summary>
     public class CustomTreeNode : TreeNode
     {
-        private List<FilesNode> fileInfoNode;
+        private List<FilesNode> fileNodes;
 
-        public List<FilesNode> FileInfoNode
+        public List<FilesNode> FileNodes
         {
-            get { return fileInfoNode; }
-            set { fileInfoNode = value; }
+            get { return fileNodes; }
+            set { fileNodes = value; }
         }
     }
 

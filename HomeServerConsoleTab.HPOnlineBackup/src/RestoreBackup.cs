@@ -144,16 +144,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 				string treeNodePath = "HPOnlineBackup\\" + topNode.FullPath + "\\";
 				FilesNode objFNode = AddNodetoList(treeNodePath, objS3ObjectInfo);
-				if (topNode.FileInfoNode == null)
+				if (topNode.FileNodes == null)
 				{
 					filesNodeList = new List<FilesNode>();
-					topNode.FileInfoNode = filesNodeList;
+					topNode.FileNodes = filesNodeList;
 				}
 				if (objFNode != null && filesNodeList != null)
 				{
-					filesNodeList = topNode.FileInfoNode;
+					filesNodeList = topNode.FileNodes;
 					filesNodeList.Add(objFNode);
-					topNode.FileInfoNode = filesNodeList;
+					topNode.FileNodes = filesNodeList;
 				}
 			}
 
@@ -188,16 +188,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 			string treeNodePath = "HPOnlineBackup\\" + tmpNode.FullPath + "\\";
 			FilesNode objFNode = AddNodetoList(treeNodePath, objS3ObjectInfo);
-			if (tmpNode.FileInfoNode == null)
+			if (tmpNode.FileNodes == null)
 			{
 				filesNodeList = new List<FilesNode>();
-				tmpNode.FileInfoNode = filesNodeList;
+				tmpNode.FileNodes = filesNodeList;
 			}
 			if (objFNode != null && filesNodeList != null)
 			{
-				filesNodeList = tmpNode.FileInfoNode;
+				filesNodeList = tmpNode.FileNodes;
 				filesNodeList.Add(objFNode);
-				tmpNode.FileInfoNode = filesNodeList;
+				tmpNode.FileNodes = filesNodeList;
 			}
 
 			return tmpNode;
@@ -264,7 +264,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				if (!(tnode.Level == 2 && tnode.Parent.Name.Equals(Resources.users, StringComparison.InvariantCultureIgnoreCase)))
 				{
-					if (tnode.FileInfoNode.Count == 0)
+					if (tnode.FileNodes.Count == 0)
 					{
 						string folderKey = "HPOnlineBackup/" + tnode.FullPath + "/";
 						folderKey = folderKey.Replace("\\", "/");
@@ -342,7 +342,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					tmpNode.Name = tNode.Name;
 					tmpNode.Text = tNode.Text;
 					tmpNode.Tag = tNode.Tag;
-					tmpNode.FileInfoNode = tNode.FileInfoNode;
+					tmpNode.FileNodes = tNode.FileNodes;
 					tvwList.Nodes.Add(tmpNode);
 
 					AddChildNodes(tmpNode, tNode);
@@ -368,7 +368,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 				tmpNode.Name = tNode.Name;
 				tmpNode.Text = tNode.Text;
 				tmpNode.Tag = tNode.Tag;
-				tmpNode.FileInfoNode = tNode.FileInfoNode;
+				tmpNode.FileNodes = tNode.FileNodes;
 				tvwNode.Nodes.Add(tmpNode);
 
 				AddChildNodes(tmpNode, tNode);
@@ -442,7 +442,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 		private void CheckItemsonClick(CustomTreeNode tnode)
 		{
-			List<FilesNode> fileNodeList = tnode.FileInfoNode;
+			List<FilesNode> fileNodeList = tnode.FileNodes;
 			if (fileNodeList != null)
 			{
 				foreach (FilesNode filenode in fileNodeList)
@@ -499,7 +499,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 		private void DisplayFiles(CustomTreeNode tnode)
 		{
-			List<FilesNode> fileNodeList = tnode.FileInfoNode;
+			List<FilesNode> fileNodeList = tnode.FileNodes;
 			if (fileNodeList != null)
 			{
 				foreach (FilesNode file in fileNodeList)
@@ -524,7 +524,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		{
 			try
 			{
-				List<FilesNode> fileList = ((CustomTreeNode)tvwList.SelectedNode).FileInfoNode;
+				List<FilesNode> fileList = ((CustomTreeNode)tvwList.SelectedNode).FileNodes;
 				foreach (FilesNode file in fileList)
 				{
 					if (file.FileName.Trim().Equals(e.Item.Text))
@@ -661,7 +661,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					}
 				}
 			}
-			foreach (FilesNode file in node.FileInfoNode)
+			foreach (FilesNode file in node.FileNodes)
 			{
 				if (file.IsSelected)
 				{
@@ -697,7 +697,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					}
 				}
 			}
-			foreach (FilesNode file in node.FileInfoNode)
+			foreach (FilesNode file in node.FileNodes)
 			{
 				if (file.IsSelected)
 				{
