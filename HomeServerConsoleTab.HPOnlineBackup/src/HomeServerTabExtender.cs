@@ -229,7 +229,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         }
         #endregion
 
-        #region Default Csontructor
+        #region Default Constructor
         /// <summary>
         /// This constructor leaves the console services null. GetHelp checks for that before using
         /// them.
@@ -326,8 +326,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 try{
                     // The size arrives as a string. If it is not numeric or overflows a long, the
                     // conversion throws and the size label is left empty.
-                    long BackupSize = Convert.ToInt64(statusInfo.lastBackupSize);
-                    lblLastBackupSize.Text = BackupUtils.GetFormatedSize(BackupSize);
+                    lblLastBackupSize.Text = BackupUtils.GetFormatedSize(Convert.ToInt64(statusInfo.lastBackupSize));
                 }
                 catch{
                     lblLastBackupSize.Text = string.Empty;
@@ -500,7 +499,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 // The estimate arrives in whole seconds and TimeSpan counts 100-nanosecond ticks,
                 // so it is multiplied by 10,000,000. For example, 3725 seconds gives 1 hour, 2
                 // minutes and 5 seconds.
-                TimeSpan ts = new TimeSpan(estimatedTimeofCompletion * 10000000);
+                TimeSpan ts = new TimeSpan(estimatedTimeofCompletion * TimeSpan.TicksPerSecond);
                 // Leftover seconds are rounded into the minute count. Math.Round on a decimal
                 // rounds halves to even, so 90 seconds (1 min 30 s) shows 1 minute and 150 seconds
                 // (2 min 30 s) shows 2 minutes. At 59 min 45 s this gives 60, which is not carried
@@ -632,14 +631,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         /// </summary>
         private void bw_DoWork(object sender, DoWorkEventArgs e)
         {            
-            string LastUpdatedDate = string.Empty;
             string bucketName      = string.Empty;
             OnlineStorageList onlineStorageList = new OnlineStorageList();
 
             try
             {                
-                BackupConfigSettings configSetting;
-                configSetting = new BackupConfigSettings();
+                BackupConfigSettings configSetting = new BackupConfigSettings();
                 configSetting.LoadSettings();
 
                 string accessKey = configSetting.AmazonS3AccessKey;
@@ -655,8 +652,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                     {
                         onlineStorageList = BackupUtils.GetAmazonStorageInfo(accessKey, secreteKey, bucketName);
                         onlineStorageList.BucketName = bucketName;
-                        LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
-                        onlineStorageList.LastUpdatedDate = LastUpdatedDate;
+                        onlineStorageList.LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
                     }
                 }
                 else
@@ -707,8 +703,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         {
             OnlineStorageList onlineStorageList = new OnlineStorageList();
             onlineStorageList.BucketName = string.Empty;
-            string LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
-            onlineStorageList.LastUpdatedDate = LastUpdatedDate;
+            onlineStorageList.LastUpdatedDate = BackupUtils.GetFormatedDate(DateTime.Now);
             SaveOnlineSummaryInfo(onlineStorageList,true);
         }
 
@@ -734,21 +729,21 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         private void DisplayOnlineSummaryInfo(OnlineStorageList onlineStorageList)
         {
             lvStorageSummaryList.Items.Clear();
-            long TotalSize = 0;
+            long totalSize = 0;
             // Each folder's size is added to the total. When the total is zero, no total is shown,
             // including for an empty list.
-            foreach (OnlineStorageObject obj in onlineStorageList.StorageObjectList)
+            foreach (OnlineStorageObject storageObject in onlineStorageList.StorageObjectList)
             {
-                ListViewItem item = new ListViewItem(obj.FoderName.Trim());
+                ListViewItem item = new ListViewItem(storageObject.FoderName.Trim());
 
-                string formatedsize = BackupUtils.GetFormatedSize(obj.Size);
-                TotalSize = TotalSize + obj.Size;
-                item.SubItems.Add(formatedsize.ToString());
+                string formatedsize = BackupUtils.GetFormatedSize(storageObject.Size);
+                totalSize = totalSize + storageObject.Size;
+                item.SubItems.Add(formatedsize);
                 lvStorageSummaryList.Items.Add(item);
 
             }
-            if (TotalSize != 0)
-                lblTotal.Text = BackupUtils.GetFormatedSize(TotalSize);
+            if (totalSize != 0)
+                lblTotal.Text = BackupUtils.GetFormatedSize(totalSize);
             else
                 lblTotal.Text = string.Empty;
         }
@@ -853,7 +848,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         private void lnkShowLogs_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             bool visible = lstLogs.Visible;
-            if (visible == true)
+            if (visible)
             {
                 lnkShowLogs.Text = Properties.Resources.showLog;
             }

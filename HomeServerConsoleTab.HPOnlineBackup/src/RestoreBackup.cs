@@ -128,15 +128,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 			if (arrNodes.Length > 2 && !string.IsNullOrEmpty(arrNodes[1]))
 			{
-				if (topNode != null && topNode.Name.Equals(arrNodes[1].ToString()))
+				if (topNode != null && topNode.Name.Equals(arrNodes[1]))
 				{
 					tmpNode = topNode;
 				}
 				else
 				{
 					topNode = new CustomTreeNode();
-					topNode.Name = arrNodes[1].ToString();
-					topNode.Text = arrNodes[1].ToString();
+					topNode.Name = arrNodes[1];
+					topNode.Text = arrNodes[1];
 					topNode.Tag = 1;
 					tvList.Nodes.Add(topNode);
 					tmpNode = topNode;
@@ -144,16 +144,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 				string treeNodePath = "HPOnlineBackup\\" + topNode.FullPath + "\\";
 				FilesNode objFNode = AddNodetoList(treeNodePath, objS3ObjectInfo);
-				if (topNode.FileInfoNode == null)
+				if (topNode.FileNodes == null)
 				{
 					filesNodeList = new List<FilesNode>();
-					topNode.FileInfoNode = filesNodeList;
+					topNode.FileNodes = filesNodeList;
 				}
 				if (objFNode != null && filesNodeList != null)
 				{
-					filesNodeList = topNode.FileInfoNode;
+					filesNodeList = topNode.FileNodes;
 					filesNodeList.Add(objFNode);
-					topNode.FileInfoNode = filesNodeList;
+					topNode.FileNodes = filesNodeList;
 				}
 			}
 
@@ -161,7 +161,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				if (arrNodes.Length > 2 && !string.IsNullOrEmpty(arrNodes[i]) && i != arrNodes.Length - 1 && i > 1)
 				{
-					tmpNode = CreateChaildNodes(tmpNode, arrNodes[i], i, objS3ObjectInfo);
+					tmpNode = CreateChildNodes(tmpNode, arrNodes[i], i, objS3ObjectInfo);
 				}
 			}
 		}
@@ -174,9 +174,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// <param name="folderLevel"></param>
 		/// <param name="objS3ObjectInfo"></param>
 		/// <returns></returns>
-		private CustomTreeNode CreateChaildNodes(CustomTreeNode parentNode, string folderName, int folderLevel, S3ObjectInfo objS3ObjectInfo)
+		private CustomTreeNode CreateChildNodes(CustomTreeNode parentNode, string folderName, int folderLevel, S3ObjectInfo objS3ObjectInfo)
 		{
-			CustomTreeNode tmpNode = GetChaildNode(parentNode, folderName, folderLevel);
+			CustomTreeNode tmpNode = GetChildNode(parentNode, folderName, folderLevel);
 			if (tmpNode == null)
 			{
 				tmpNode = new CustomTreeNode();
@@ -188,16 +188,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 			string treeNodePath = "HPOnlineBackup\\" + tmpNode.FullPath + "\\";
 			FilesNode objFNode = AddNodetoList(treeNodePath, objS3ObjectInfo);
-			if (tmpNode.FileInfoNode == null)
+			if (tmpNode.FileNodes == null)
 			{
 				filesNodeList = new List<FilesNode>();
-				tmpNode.FileInfoNode = filesNodeList;
+				tmpNode.FileNodes = filesNodeList;
 			}
 			if (objFNode != null && filesNodeList != null)
 			{
-				filesNodeList = tmpNode.FileInfoNode;
+				filesNodeList = tmpNode.FileNodes;
 				filesNodeList.Add(objFNode);
-				tmpNode.FileInfoNode = filesNodeList;
+				tmpNode.FileNodes = filesNodeList;
 			}
 
 			return tmpNode;
@@ -210,7 +210,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// <param name="folderName"></param>
 		/// <param name="folderLevel"></param>
 		/// <returns></returns>
-		private CustomTreeNode GetChaildNode(CustomTreeNode parentNode, string folderName, int folderLevel)
+		private CustomTreeNode GetChildNode(CustomTreeNode parentNode, string folderName, int folderLevel)
 		{
 			foreach (CustomTreeNode tmpNode in parentNode.Nodes)
 			{
@@ -244,12 +244,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				objFileNode = new FilesNode();
 				objFileNode.FileName = tmpFile;
-				long fileSize = (long)Math.Ceiling(objS3ObjectInfo.Size / (double)(1024));
-				objFileNode.FileSize = fileSize;
+				objFileNode.FileSize = (long)Math.Ceiling(objS3ObjectInfo.Size / (double)(1024));
 				objFileNode.IsSelected = false;
 				objFileNode.KeyName = objS3ObjectInfo.Key;
-				string filePath = fileKey.Replace("HPOnlineBackup", "D:");
-				objFileNode.FilePath = filePath;
+				objFileNode.FilePath = fileKey.Replace("HPOnlineBackup", "D:");
 			}
 
 			return objFileNode;
@@ -266,7 +264,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			{
 				if (!(tnode.Level == 2 && tnode.Parent.Name.Equals(Resources.users, StringComparison.InvariantCultureIgnoreCase)))
 				{
-					if (tnode.FileInfoNode.Count == 0)
+					if (tnode.FileNodes.Count == 0)
 					{
 						string folderKey = "HPOnlineBackup/" + tnode.FullPath + "/";
 						folderKey = folderKey.Replace("\\", "/");
@@ -344,10 +342,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					tmpNode.Name = tNode.Name;
 					tmpNode.Text = tNode.Text;
 					tmpNode.Tag = tNode.Tag;
-					tmpNode.FileInfoNode = tNode.FileInfoNode;
+					tmpNode.FileNodes = tNode.FileNodes;
 					tvwList.Nodes.Add(tmpNode);
 
-					AddChialdNodes(tmpNode, tNode);
+					AddChildNodes(tmpNode, tNode);
 				}
 			}
 			catch (Exception ex)
@@ -362,7 +360,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		/// </summary>
 		/// <param name="tvwNode"></param>
 		/// <param name="tnode"></param>
-		private void AddChialdNodes(CustomTreeNode tvwNode, CustomTreeNode tnode)
+		private void AddChildNodes(CustomTreeNode tvwNode, CustomTreeNode tnode)
 		{
 			foreach (CustomTreeNode tNode in tnode.Nodes)
 			{
@@ -370,10 +368,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 				tmpNode.Name = tNode.Name;
 				tmpNode.Text = tNode.Text;
 				tmpNode.Tag = tNode.Tag;
-				tmpNode.FileInfoNode = tNode.FileInfoNode;
+				tmpNode.FileNodes = tNode.FileNodes;
 				tvwNode.Nodes.Add(tmpNode);
 
-				AddChialdNodes(tmpNode, tNode);
+				AddChildNodes(tmpNode, tNode);
 			}
 		}
 
@@ -397,8 +395,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 			}
 			else
 			{
-				TreeView tView = (TreeView)e.Result;
-				UpdateUI(tView);
+				UpdateUI((TreeView)e.Result);
 				tsslProgressMessage.Text = string.Empty;
 				if (tvwList.Nodes.Count > 0)
 				{
@@ -429,7 +426,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 						item.Checked = tnode.Checked;
 					}
 				}
-				CheckItemsonClick((CustomTreeNode)e.Node);
+				CheckItemsonClick(tnode);
 
 				//Enable Restore button
 				if (e.Action == TreeViewAction.ByMouse || e.Action == TreeViewAction.ByKeyboard)
@@ -445,7 +442,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 		private void CheckItemsonClick(CustomTreeNode tnode)
 		{
-			List<FilesNode> fileNodeList = tnode.FileInfoNode;
+			List<FilesNode> fileNodeList = tnode.FileNodes;
 			if (fileNodeList != null)
 			{
 				foreach (FilesNode filenode in fileNodeList)
@@ -502,7 +499,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 
 		private void DisplayFiles(CustomTreeNode tnode)
 		{
-			List<FilesNode> fileNodeList = tnode.FileInfoNode;
+			List<FilesNode> fileNodeList = tnode.FileNodes;
 			if (fileNodeList != null)
 			{
 				foreach (FilesNode file in fileNodeList)
@@ -527,7 +524,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		{
 			try
 			{
-				List<FilesNode> fileList = ((CustomTreeNode)tvwList.SelectedNode).FileInfoNode;
+				List<FilesNode> fileList = ((CustomTreeNode)tvwList.SelectedNode).FileNodes;
 				foreach (FilesNode file in fileList)
 				{
 					if (file.FileName.Trim().Equals(e.Item.Text))
@@ -628,7 +625,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 		{
 			lstFiles.Clear();
 			CheckTreeForRestore();
-			qbtnRestore.Enabled = lstFiles.Count > 0 ? true : false;
+			qbtnRestore.Enabled = lstFiles.Count > 0;
 		}
 
 		/// <summary>
@@ -664,7 +661,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					}
 				}
 			}
-			foreach (FilesNode file in node.FileInfoNode)
+			foreach (FilesNode file in node.FileNodes)
 			{
 				if (file.IsSelected)
 				{
@@ -700,7 +697,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup {
 					}
 				}
 			}
-			foreach (FilesNode file in node.FileInfoNode)
+			foreach (FilesNode file in node.FileNodes)
 			{
 				if (file.IsSelected)
 				{
