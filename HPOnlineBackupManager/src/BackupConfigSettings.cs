@@ -157,56 +157,56 @@ namespace HPOnlineBackupManager
                 // Create the root element
                 XmlElement rootNode = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_HEAD_NODE_NAME);
                 doc.AppendChild(rootNode); 
-                XmlElement node = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_APPSETTINGS_NODE_NAME);
-                rootNode.AppendChild(node);
+                XmlElement appSettingsNode = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_APPSETTINGS_NODE_NAME);
+                rootNode.AppendChild(appSettingsNode);
 
                 XmlElement newNode = CreateNodes(doc, BackupConfigSettingsConstatns.CONFIG_ACCESSKEY_NODE_NAME);
                 if (newNode != null)
                 {
-                    node.AppendChild(newNode);
+                    appSettingsNode.AppendChild(newNode);
                 }
 
                 newNode = CreateNodes(doc, BackupConfigSettingsConstatns.CONFIG_SECRETKEY_NODE_NAME);
                 if (newNode != null)
                 {
-                    node.AppendChild(newNode);
+                    appSettingsNode.AppendChild(newNode);
                 }
 
                 newNode = CreateNodes(doc, BackupConfigSettingsConstatns.CONFIG_BUCKETNAME_NAME);
                 if (newNode != null)
                 {
-                    node.AppendChild(newNode);
+                    appSettingsNode.AppendChild(newNode);
                 }
 
                 newNode = CreateNodes(doc, BackupConfigSettingsConstatns.CONFIG_OVERWRITE_NODE_NAME);
                 if (newNode != null)
                 {
-                    node.AppendChild(newNode);
+                    appSettingsNode.AppendChild(newNode);
                 }
 
-                XmlElement node1 = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_SCHEDULESETTINGS_NODE_NAME);
-                rootNode.AppendChild(node1);
+                XmlElement scheduleSettingsNode = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_SCHEDULESETTINGS_NODE_NAME);
+                rootNode.AppendChild(scheduleSettingsNode);
 
-                XmlElement newNode1 = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_SCHEDULE_NODE_NAME);
+                XmlElement scheduleNode = doc.CreateElement(BackupConfigSettingsConstatns.CONFIG_SCHEDULE_NODE_NAME);
 
                 // Attribute order shares, startTime, endTime, enableScheduleBackup must match
                 // indexes 0 to 3 used by GetSettings and SaveSettings.
                 XmlAttribute shareAttribute = doc.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_SHARES_ATTRIBUTE_NAME);
                 shareAttribute.Value = string.Empty;
-                newNode1.Attributes.Append(shareAttribute);
+                scheduleNode.Attributes.Append(shareAttribute);
 
                 XmlAttribute starttimeAttribute = doc.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_STARTTIME_ATTRIBUTE_NAME);
                 starttimeAttribute.Value = string.Empty;
-                newNode1.Attributes.Append(starttimeAttribute);
+                scheduleNode.Attributes.Append(starttimeAttribute);
 
                 XmlAttribute endtimeAttribute = doc.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_ENDTIME_ATTRIBUTE_NAME);
                 endtimeAttribute.Value = string.Empty;
-                newNode1.Attributes.Append(endtimeAttribute);
+                scheduleNode.Attributes.Append(endtimeAttribute);
 
                 // Left with no value; an empty value is read back as schedule disabled.
                 XmlAttribute enableBackupAttribute = doc.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_ENABLE_BACKUP);
-                newNode1.Attributes.Append(enableBackupAttribute);
-                node1.AppendChild(newNode1);
+                scheduleNode.Attributes.Append(enableBackupAttribute);
+                scheduleSettingsNode.AppendChild(scheduleNode);
 
                 doc.Save(configFile);
                 return true;
@@ -229,15 +229,15 @@ namespace HPOnlineBackupManager
             {
                 // The key attribute is appended first and value second, which is why readers use
                 // Attributes[1] for the value.
-                XmlElement node2 = docConfig.CreateElement(BackupConfigSettingsConstatns.CONFIG_ADD_ATTRIBUTE_NAME);
+                XmlElement addElement = docConfig.CreateElement(BackupConfigSettingsConstatns.CONFIG_ADD_ATTRIBUTE_NAME);
                 XmlAttribute keyAttribute = docConfig.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_KEY_ATTRIBUTE_NAME);
                 keyAttribute.Value = KeyName;
-                node2.Attributes.Append(keyAttribute);
+                addElement.Attributes.Append(keyAttribute);
                 XmlAttribute valueAttribute = docConfig.CreateAttribute(BackupConfigSettingsConstatns.CONFIG_VALUE_ATTRIBUTE_NAME);
                 valueAttribute.Value = string.Empty;
-                node2.Attributes.Append(valueAttribute);
+                addElement.Attributes.Append(valueAttribute);
 
-                return node2;
+                return addElement;
             }
             catch
             {
