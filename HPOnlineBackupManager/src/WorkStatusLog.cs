@@ -178,17 +178,17 @@ namespace HPOnlineBackupManager
                 // stops early.
                 configFile = string.Empty;
 
-                Microsoft.HomeServer.SDK.Interop.v1.WHSInfoClass WhsInfo = new Microsoft.HomeServer.SDK.Interop.v1.WHSInfoClass();
+                Microsoft.HomeServer.SDK.Interop.v1.WHSInfoClass whsInfo = new Microsoft.HomeServer.SDK.Interop.v1.WHSInfoClass();
                 // Fixed application id passed to the Home Server SDK to look up this add-in's
                 // folder.
-                System.Guid AppID = new System.Guid("6f8b59fa-07a0-46d2-b10c-034ea1b39ab0");
-                Microsoft.HomeServer.SDK.Interop.v1.IApplicationFolder IappPath = WhsInfo.GetApplicationFolder(AppID);
-                string WHSAppPath = IappPath.Path;
+                System.Guid appGuid = new System.Guid("6f8b59fa-07a0-46d2-b10c-034ea1b39ab0");
+                Microsoft.HomeServer.SDK.Interop.v1.IApplicationFolder appFolder = whsInfo.GetApplicationFolder(appGuid);
+                string appFolderPath = appFolder.Path;
 
                 // The folder must exist before the file inside it can be created or saved.
-                CreateHPOnlineBackupFolder(WHSAppPath + "\\HPOnlineBackup");
+                CreateHPOnlineBackupFolder(appFolderPath + "\\HPOnlineBackup");
 
-                configFile = WHSAppPath + "\\HPOnlineBackup\\HPOnlieBackupLastWorkStatus.config";
+                configFile = appFolderPath + "\\HPOnlineBackup\\HPOnlieBackupLastWorkStatus.config";
             }
             catch (System.Exception ex)
             {
@@ -268,26 +268,26 @@ namespace HPOnlineBackupManager
         {
             try
             {
-                XmlElement tempElement = docConfig.CreateElement("action");
+                XmlElement actionElement = docConfig.CreateElement("action");
                 XmlAttribute nameAttrib = docConfig.CreateAttribute("name");
                 nameAttrib.Value = KeyName;
-                tempElement.Attributes.Append(nameAttrib);
+                actionElement.Attributes.Append(nameAttrib);
 
                 XmlAttribute valueAttrib = docConfig.CreateAttribute("value");
                 valueAttrib.Value = string.Empty;
-                tempElement.Attributes.Append(valueAttrib);
+                actionElement.Attributes.Append(valueAttrib);
 
-                XmlAttribute staustAttrib = docConfig.CreateAttribute("status");
-                staustAttrib.Value = string.Empty;
-                tempElement.Attributes.Append(staustAttrib);
+                XmlAttribute statusAttrib = docConfig.CreateAttribute("status");
+                statusAttrib.Value = string.Empty;
+                actionElement.Attributes.Append(statusAttrib);
 
                 if (KeyName.Equals("lastBackupTime", StringComparison.CurrentCultureIgnoreCase))
                 {
                     XmlAttribute sizeAttrib = docConfig.CreateAttribute("size");
                     sizeAttrib.Value = string.Empty;
-                    tempElement.Attributes.Append(sizeAttrib);
+                    actionElement.Attributes.Append(sizeAttrib);
                 }
-                return tempElement;
+                return actionElement;
             }
             catch
             {
