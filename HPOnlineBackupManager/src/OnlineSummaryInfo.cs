@@ -12,7 +12,7 @@ namespace HPOnlineBackupManager
         
         private const string applicationFolderGuid = "6f8b59fa-07a0-46d2-b10c-034ea1b39ab0";
         private string configFile = string.Empty;
-        private XmlDocument docStatusConfig;
+        private XmlDocument docSummary;
         private DrataNia.HpAppLog hpLog;
         private OnlineStorageList onlineStorageListInfo;
         public OnlineStorageList OnlineStorageListInfo
@@ -78,12 +78,12 @@ namespace HPOnlineBackupManager
         {
             try
             {
-                docStatusConfig = new XmlDocument();
-                XmlNode rootNode = docStatusConfig.CreateNode(XmlNodeType.XmlDeclaration, System.Text.Encoding.UTF8.ToString(), "");
-                docStatusConfig.AppendChild(rootNode);
-                XmlElement root = docStatusConfig.CreateElement("sharesInfo");
-                docStatusConfig.AppendChild(root);
-                docStatusConfig.Save(configFile);
+                docSummary = new XmlDocument();
+                XmlNode declarationNode = docSummary.CreateNode(XmlNodeType.XmlDeclaration, System.Text.Encoding.UTF8.ToString(), "");
+                docSummary.AppendChild(declarationNode);
+                XmlElement root = docSummary.CreateElement("sharesInfo");
+                docSummary.AppendChild(root);
+                docSummary.Save(configFile);
                 return true;
             }
             catch (Exception e)
@@ -109,8 +109,8 @@ namespace HPOnlineBackupManager
                 {
                     CreateSummaryFile();
                 }
-                docStatusConfig = new XmlDocument();
-                docStatusConfig.Load(configFile);
+                docSummary = new XmlDocument();
+                docSummary.Load(configFile);
                 GetSummaryInfo();
             }
             finally
@@ -131,8 +131,8 @@ namespace HPOnlineBackupManager
                 {
                     CreateSummaryFile();
                 }
-                docStatusConfig = new XmlDocument();
-                docStatusConfig.Load(configFile);
+                docSummary = new XmlDocument();
+                docSummary.Load(configFile);
                 GetSummaryInfo();
             }
             finally
@@ -143,7 +143,7 @@ namespace HPOnlineBackupManager
 
         private void GetSummaryInfo()
         {
-            XmlElement root = docStatusConfig.DocumentElement;
+            XmlElement root = docSummary.DocumentElement;
             XmlNode bucketNode = root.SelectSingleNode("//sharesInfo//bucket");
             onlineStorageListInfo = new OnlineStorageList();
             if (null != bucketNode && bucketNode.Attributes.Count > 1)
@@ -163,7 +163,7 @@ namespace HPOnlineBackupManager
             {
                 mutex.WaitOne();
                 UpdateOnlineStorageSummary();
-                docStatusConfig.Save(configFile);
+                docSummary.Save(configFile);
             }
             finally
             {
@@ -171,17 +171,17 @@ namespace HPOnlineBackupManager
             }
         }
 
-        private void GetOnlineStorageSummary(XmlNode sharesNode)
+        private void GetOnlineStorageSummary(XmlNode bucketNode)
         {
-            string fName = string.Empty;
+            string folderName = string.Empty;
             long size = 0;
-            foreach (XmlNode nodeShare in sharesNode)
+            foreach (XmlNode nodeShare in bucketNode)
             {
                 if (null != nodeShare && nodeShare.Attributes.Count > 1)
                 {
-                    fName = nodeShare.Attributes[0].Value;
+                    folderName = nodeShare.Attributes[0].Value;
                     size = Convert.ToInt64(nodeShare.Attributes[1].Value);
-                    onlineStorageListInfo.AddtoList(fName, size);
+                    onlineStorageListInfo.AddtoList(folderName, size);
                 }
             }
         }
@@ -198,36 +198,36 @@ namespace HPOnlineBackupManager
                  *          </bucket>
                  * </sharesInfo>
                 */
-                XmlElement root = docStatusConfig.DocumentElement;
+                XmlElement root = docSummary.DocumentElement;
                 XmlNode sharesNode = root.SelectSingleNode("//sharesInfo");
                 if (null != sharesNode)
                 {
                     sharesNode.RemoveAll();
                 }
 
-                XmlElement bucketNode = docStatusConfig.CreateElement("bucket");
-                XmlAttribute bAttri = docStatusConfig.CreateAttribute("name");
-                bAttri.Value = onlineStorageListInfo.BucketName;
-                bucketNode.Attributes.Append(bAttri);
-                bAttri = docStatusConfig.CreateAttribute("lastUpdated");
-                bAttri.Value = onlineStorageListInfo.LastUpdatedDate;
-                bucketNode.Attributes.Append(bAttri);
+                XmlElement bucketNode = docSummary.CreateElement("bucket");
+                XmlAttribute bucketAttribute = docSummary.CreateAttribute("name");
+                bucketAttribute.Value = onlineStorageListInfo.BucketName;
+                bucketNode.Attributes.Append(bucketAttribute);
+                bucketAttribute = docSummary.CreateAttribute("lastUpdated");
+                bucketAttribute.Value = onlineStorageListInfo.LastUpdatedDate;
+                bucketNode.Attributes.Append(bucketAttribute);
                 sharesNode.AppendChild(bucketNode);
 
                 ArrayList stObjectList = onlineStorageListInfo.StorageObjectList;
-                XmlElement tempNode;
-                XmlAttribute tempAttri;
+                XmlElement shareNode;
+                XmlAttribute shareAttribute;
                 foreach (OnlineStorageObject stObject in stObjectList)
                 {
-                    tempNode = docStatusConfig.CreateElement("share");
-                    tempAttri = docStatusConfig.CreateAttribute("name");
-                    tempAttri.Value = stObject.FoderName;
-                    tempNode.Attributes.Append(tempAttri);
+                    shareNode = docSummary.CreateElement("share");
+                    shareAttribute = docSummary.CreateAttribute("name");
+                    shareAttribute.Value = stObject.FoderName;
+                    shareNode.Attributes.Append(shareAttribute);
                     
-                    tempAttri = docStatusConfig.CreateAttribute("size");
-                    tempAttri.Value = stObject.Size.ToString();
-                    tempNode.Attributes.Append(tempAttri);
-                    bucketNode.AppendChild(tempNode);
+                    shareAttribute = docSummary.CreateAttribute("size");
+                    shareAttribute.Value = stObject.Size.ToString();
+                    shareNode.Attributes.Append(shareAttribute);
+                    bucketNode.AppendChild(shareNode);
                 }
 
             }
