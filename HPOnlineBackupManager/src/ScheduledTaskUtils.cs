@@ -22,9 +22,8 @@ namespace HPOnlineBackupManager
                     string path = Assembly.GetExecutingAssembly().Location;
                     string fullAssemblyName = Path.GetDirectoryName(path) + "\\" + BackupUtils.SchBackupApp;
 
-                    string modifiedAssemblyName = fullAssemblyName;
                     task = stTask.CreateTask(BackupUtils.SchBackupTask);
-                    task.ApplicationName = modifiedAssemblyName;
+                    task.ApplicationName = fullAssemblyName;
                     task.Comment = BackupUtils.SchBackupTask;
                 }
 
@@ -56,10 +55,10 @@ namespace HPOnlineBackupManager
                 string[] taskNamesArray = stTask.GetTaskNames();
 
 
-                foreach (string prog in taskNamesArray)
+                foreach (string taskFileName in taskNamesArray)
                 {
 
-                    if (string.Equals(taskName + ".job", prog, StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(taskName + ".job", taskFileName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         return true;
                     }
@@ -76,12 +75,12 @@ namespace HPOnlineBackupManager
             }
         }
 
-        public static void DeleteScheduler(string SchBackupTask)
+        public static void DeleteScheduler(string taskName)
         {
             ScheduledTasks stTask = new ScheduledTasks();
             try
             {
-                stTask.DeleteTask(SchBackupTask);
+                stTask.DeleteTask(taskName);
             }
             catch
             {
