@@ -293,24 +293,23 @@ namespace HPOnlineBackupManager
 
         public static string GetFormatedSize(long size)
         {
-            double s;
+            double sizeInBytes;
             double giga;
             double mega;
             string strSize;
             try
             {
-                s = (size * 1024.0);
+                sizeInBytes = (size * 1024.0);
                 giga = Math.Pow(1024, 3);
                 mega = Math.Pow(1024, 2);
 
-                if (s >= giga)
+                if (sizeInBytes >= giga)
                 {
-                    double s1 = Math.Round(s / giga, 2);
-                    strSize = s1.ToString() + Properties.Resources.gigaBytes;
+                    strSize = Math.Round(sizeInBytes / giga, 2).ToString() + Properties.Resources.gigaBytes;
                 }
-                else if (s >= mega)
+                else if (sizeInBytes >= mega)
                 {
-                    strSize = Math.Round(s / mega, 2).ToString() + Properties.Resources.megaBytes;
+                    strSize = Math.Round(sizeInBytes / mega, 2).ToString() + Properties.Resources.megaBytes;
                 }
                 else
                 {
@@ -333,9 +332,9 @@ namespace HPOnlineBackupManager
             try
             {
                 // Protected with this machine's key store, which the service and the console share
-                Byte[] value = ASCIIEncoding.Unicode.GetBytes(secretKey);
+                Byte[] secretKeyBytes = ASCIIEncoding.Unicode.GetBytes(secretKey);
                 string encryptedSecretKey = Convert.ToBase64String(
-                    ProtectedData.Protect(value, null, DataProtectionScope.LocalMachine));
+                    ProtectedData.Protect(secretKeyBytes, null, DataProtectionScope.LocalMachine));
 
                 return encryptedSecretKey;
             }
@@ -369,9 +368,9 @@ namespace HPOnlineBackupManager
                 TDESProvider.Key = byMD5Hash;
                 TDESProvider.Mode = CipherMode.ECB;
 
-                Byte[] value = Convert.FromBase64String(encryptedKey);
+                Byte[] encryptedBytes = Convert.FromBase64String(encryptedKey);
                 string decryptedSecretKey = ASCIIEncoding.Unicode.GetString(
-                   TDESProvider.CreateDecryptor().TransformFinalBlock(value, 0, value.Length));
+                   TDESProvider.CreateDecryptor().TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length));
 
                 return decryptedSecretKey;
             }
