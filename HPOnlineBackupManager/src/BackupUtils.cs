@@ -80,19 +80,19 @@ namespace HPOnlineBackupManager
         #endregion  
         #region WorkStatus info
 
-        public static void UpdateLastWorkStatus(this StatusInfo stausInfo, WorkStatusLog lastWorkStatus)
+        public static void UpdateLastWorkStatus(this StatusInfo statusInfo, WorkStatusLog lastWorkStatus)
         {
-            stausInfo.lastBackupTime = lastWorkStatus.LastBackupTime;
-            stausInfo.lastRestoreTime = lastWorkStatus.LastRestoreTime;
-            stausInfo.lastBackupSize = lastWorkStatus.LastBackupSize;
-            stausInfo.lastBackupStatus = lastWorkStatus.LastBackupStatus;
-            stausInfo.nextScheduledBackupTime = lastWorkStatus.NextScheduleBackupTime;
-            stausInfo.lastScheduledBackupTime = lastWorkStatus.LastScheduledBackupTime;
-            stausInfo.scheduledBackupStatus = lastWorkStatus.ScheduledBackupStatus;
-            stausInfo.lastRestoreStatus = lastWorkStatus.LastRestoreStatus;
+            statusInfo.lastBackupTime = lastWorkStatus.LastBackupTime;
+            statusInfo.lastRestoreTime = lastWorkStatus.LastRestoreTime;
+            statusInfo.lastBackupSize = lastWorkStatus.LastBackupSize;
+            statusInfo.lastBackupStatus = lastWorkStatus.LastBackupStatus;
+            statusInfo.nextScheduledBackupTime = lastWorkStatus.NextScheduleBackupTime;
+            statusInfo.lastScheduledBackupTime = lastWorkStatus.LastScheduledBackupTime;
+            statusInfo.scheduledBackupStatus = lastWorkStatus.ScheduledBackupStatus;
+            statusInfo.lastRestoreStatus = lastWorkStatus.LastRestoreStatus;
         }
 
-        public static void UpdateCurrentStatus(this StatusInfo stausInfo,
+        public static void UpdateCurrentStatus(this StatusInfo statusInfo,
             string processMessage,
             string statusMessage,
             WorkType workType,
@@ -102,16 +102,16 @@ namespace HPOnlineBackupManager
             string filesTransferStatus
             )
         {
-            stausInfo.statusMessage = statusMessage;
+            statusInfo.statusMessage = statusMessage;
             if (percentage >= 0)
             {
-                stausInfo.percentageComplete = percentage;
+                statusInfo.percentageComplete = percentage;
             }
-            stausInfo.workStatus = workStatus;
-            stausInfo.workType = workType;
-            stausInfo.progressMessage = processMessage;
-            stausInfo.estimatedTimeofCompletion = estimatedtimeofcompletion;
-            stausInfo.filesTransferStatus = filesTransferStatus;
+            statusInfo.workStatus = workStatus;
+            statusInfo.workType = workType;
+            statusInfo.progressMessage = processMessage;
+            statusInfo.estimatedTimeofCompletion = estimatedtimeofcompletion;
+            statusInfo.filesTransferStatus = filesTransferStatus;
         }
         #endregion
 
