@@ -79,14 +79,14 @@ namespace HPOnlineBackupManager
         /// </summary>
         public void LogOn()
         {
-            OnlineStorageList OnlineStorageSummaryList = null;
+            OnlineStorageList onlineStorageSummaryList = null;
             try
             {
                 // The server must hold this client before Connect, so that status and progress it
                 // pushes during the session have somewhere to go.
                 iBackupServer.BackupClient = backupClient;
                 statusInfo = iBackupServer.Connect();
-                OnlineStorageSummaryList = iBackupServer.DisplayAmazonSummaryInfo();
+                onlineStorageSummaryList = iBackupServer.DisplayAmazonSummaryInfo();
             }
             catch (Exception)
             {
@@ -103,7 +103,7 @@ namespace HPOnlineBackupManager
                 // Runs in finally so the UI is updated on both success and failure. The summary
                 // list is null when the fetch failed or never ran.
                 SendStatus(statusInfo);
-                SendOnlineStorageSummaryInfo(OnlineStorageSummaryList);
+                SendOnlineStorageSummaryInfo(onlineStorageSummaryList);
             }
         }
 

@@ -38,11 +38,11 @@ namespace HPOnlineBackupManager
 
         public void AddtoList(string folderName, long size)
         {
-            foreach (OnlineStorageObject storgObj in StorageObjectList)
+            foreach (OnlineStorageObject storageObject in StorageObjectList)
             {
-                if (storgObj.FoderName.Equals(folderName,StringComparison.CurrentCultureIgnoreCase))
+                if (storageObject.FoderName.Equals(folderName,StringComparison.CurrentCultureIgnoreCase))
                 {
-                    storgObj.Size += size;
+                    storageObject.Size += size;
                     return;
                 }
             }
