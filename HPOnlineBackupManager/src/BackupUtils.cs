@@ -427,12 +427,12 @@ namespace HPOnlineBackupManager
                 serverPropsAndSettings["typeFilterLevel"] = "Low";
                 if (channelNode.Attributes["exclusiveAddressUse"] != null)
                 {
-                    serverPropsAndSettings["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value.ToString();
+                    serverPropsAndSettings["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value;
                 }
 
                 if (channelNode.Attributes["authorizedGroup"] != null)
                 {
-                    if((channelNode.Attributes["authorizedGroup"].Value.ToString() == "Everyone") && !isScheduleBackup)
+                    if((channelNode.Attributes["authorizedGroup"].Value == "Everyone") && !isScheduleBackup)
                     {
                         string everyone = GetTranslationForUserEveryoneFromSID();
                         if(string.IsNullOrEmpty(everyone))
