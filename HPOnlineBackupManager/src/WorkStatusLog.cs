@@ -223,7 +223,7 @@ namespace HPOnlineBackupManager
                 // per key, each with empty values, then saves it to configFile.
                 docStatusConfig = new XmlDocument();
 
-                // The encoding text is passed as the declaration's version argument.
+                // The name argument is ignored for a declaration, which is written as version 1.0 with no encoding.
                 XmlNode docNode = docStatusConfig.CreateNode(XmlNodeType.XmlDeclaration, System.Text.Encoding.UTF8.ToString(), "");
                 docStatusConfig.AppendChild(docNode);
 
