@@ -382,7 +382,7 @@ namespace HPOnlineBackupManager
 
         public static void RemoveConfigFiles()
         {
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             try
             {
                 WHSInfoClass whsInfo = new WHSInfoClass();
@@ -390,7 +390,7 @@ namespace HPOnlineBackupManager
                 IApplicationFolder appfolder = whsInfo.GetApplicationFolder(appGuid);
 
                 string workingPath = appfolder.Path + "\\" + BackupUtils.HpOnlineBackup;
-                hpWebLog.Info(workingPath);
+                hpLog.Info(workingPath);
                 if (Directory.Exists(workingPath))
                 {
                     Directory.Delete(workingPath, true);
@@ -398,7 +398,7 @@ namespace HPOnlineBackupManager
             }
             catch (Exception e)
             {
-                hpWebLog.Info(e.Message);
+                hpLog.Info(e.Message);
                 throw;
             }
         }
@@ -415,7 +415,7 @@ namespace HPOnlineBackupManager
 
         public static void initRemoting(string clientConfig,bool isScheduleBackup)
         {
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             try
             {
                 IDictionary serverPropsAndSettings = new Hashtable();
@@ -436,7 +436,7 @@ namespace HPOnlineBackupManager
                     {
                         string everyone = GetTranslationForUserEveryoneFromSID();
                         if(string.IsNullOrEmpty(everyone))
-                            hpWebLog.Error("Unable to get translation for group \"Everyone\"");
+                            hpLog.Error("Unable to get translation for group \"Everyone\"");
                         serverPropsAndSettings["authorizedGroup"] = everyone;
                     }
                 }
@@ -469,7 +469,7 @@ namespace HPOnlineBackupManager
             StringBuilder sDomainName = new StringBuilder();
             uint dwDomainName = (uint) sDomainName.Capacity;
             
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             
             SID_NAME_USE eUse;
             
