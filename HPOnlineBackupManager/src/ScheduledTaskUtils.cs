@@ -9,20 +9,20 @@ namespace HPOnlineBackupManager
     {
         public static void BackupScheduler(string strStartHour, string strStartMinute, string strStartMeridian)
         {
-            ScheduledTasks stTask = new ScheduledTasks();
+            ScheduledTasks scheduledTasks = new ScheduledTasks();
             Task task = null;
             DailyTrigger dailyTrigger = null;
 
             try
             {
-                task = stTask.OpenTask(BackupUtils.SchBackupTask);
+                task = scheduledTasks.OpenTask(BackupUtils.SchBackupTask);
 
                 if (task == null)
                 {
                     string path = Assembly.GetExecutingAssembly().Location;
                     string fullAssemblyName = Path.GetDirectoryName(path) + "\\" + BackupUtils.SchBackupApp;
 
-                    task = stTask.CreateTask(BackupUtils.SchBackupTask);
+                    task = scheduledTasks.CreateTask(BackupUtils.SchBackupTask);
                     task.ApplicationName = fullAssemblyName;
                     task.Comment = BackupUtils.SchBackupTask;
                 }
@@ -42,17 +42,17 @@ namespace HPOnlineBackupManager
             {
                 if (task != null)
                     task.Close();
-                stTask.Dispose();
+                scheduledTasks.Dispose();
             }
         }
 
         public static bool ScheduledTaskExists(string taskName)
         {
-            ScheduledTasks stTask = new ScheduledTasks();
+            ScheduledTasks scheduledTasks = new ScheduledTasks();
 
             try
             {
-                string[] taskNamesArray = stTask.GetTaskNames();
+                string[] taskNamesArray = scheduledTasks.GetTaskNames();
 
 
                 foreach (string taskFileName in taskNamesArray)
@@ -71,16 +71,16 @@ namespace HPOnlineBackupManager
             }
             finally
             {
-                stTask.Dispose();
+                scheduledTasks.Dispose();
             }
         }
 
         public static void DeleteScheduler(string taskName)
         {
-            ScheduledTasks stTask = new ScheduledTasks();
+            ScheduledTasks scheduledTasks = new ScheduledTasks();
             try
             {
-                stTask.DeleteTask(taskName);
+                scheduledTasks.DeleteTask(taskName);
             }
             catch
             {
@@ -88,7 +88,7 @@ namespace HPOnlineBackupManager
             }
             finally
             {
-                stTask.Dispose();
+                scheduledTasks.Dispose();
             }
         }
 
@@ -115,10 +115,10 @@ namespace HPOnlineBackupManager
         }
         public static void StartScheduledTask(string taskName)
         {
-            ScheduledTasks stTask = new ScheduledTasks();
+            ScheduledTasks scheduledTasks = new ScheduledTasks();
             Task task = null;
 
-            task = stTask.OpenTask(taskName);
+            task = scheduledTasks.OpenTask(taskName);
             try
             {
                 if (task != null)
@@ -131,7 +131,7 @@ namespace HPOnlineBackupManager
             {
                 if (task != null)
                     task.Close();
-                stTask.Dispose();
+                scheduledTasks.Dispose();
             }
         }
     }
