@@ -246,7 +246,7 @@ namespace HPOnlineBackupManager
             OnlineStorageList onlineStorageList = new OnlineStorageList();
             try
             {
-                string keyInfo = string.Empty;
+                string key = string.Empty;
                 long fileSize = 0;
                 AmazonS3 amazonS3 = new AmazonS3(accessKey, secretKey);
                 bucketName = GetBucketName(accessKey, secretKey, bucketName, false);
@@ -262,12 +262,12 @@ namespace HPOnlineBackupManager
                         keyList = bgResp.KeyList;
                         foreach (S3ObjectInfo keyObj in keyList)
                         {
-                            keyInfo = keyObj.Key;
+                            key = keyObj.Key;
                             fileSize = Convert.ToInt64(Math.Round(keyObj.Size / 1024.0));
                             try
                             {
                                 // update the Folder with size
-                                keyComponents = keyInfo.Split(SlashSymbol.ToCharArray());
+                                keyComponents = key.Split(SlashSymbol.ToCharArray());
                                 if (keyComponents.Length > 3 && keyComponents[2].Equals(Properties.Resources.users,StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     onlineStorageList.AddtoList(keyComponents[3], fileSize);
