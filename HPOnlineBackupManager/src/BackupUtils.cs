@@ -80,19 +80,19 @@ namespace HPOnlineBackupManager
         #endregion  
         #region WorkStatus info
 
-        public static void UpdateLastWorkStatus(this StatusInfo stausInfo, WorkStatusLog lastWorkStatus)
+        public static void UpdateLastWorkStatus(this StatusInfo statusInfo, WorkStatusLog lastWorkStatus)
         {
-            stausInfo.lastBackupTime = lastWorkStatus.LastBackupTime;
-            stausInfo.lastRestoreTime = lastWorkStatus.LastRestoreTime;
-            stausInfo.lastBackupSize = lastWorkStatus.LastBackupSize;
-            stausInfo.lastBackupStatus = lastWorkStatus.LastBackupStatus;
-            stausInfo.nextScheduledBackupTime = lastWorkStatus.NextScheduleBackupTime;
-            stausInfo.lastScheduledBackupTime = lastWorkStatus.LastScheduledBackupTime;
-            stausInfo.scheduledBackupStatus = lastWorkStatus.ScheduledBackupStatus;
-            stausInfo.lastRestoreStatus = lastWorkStatus.LastRestoreStatus;
+            statusInfo.lastBackupTime = lastWorkStatus.LastBackupTime;
+            statusInfo.lastRestoreTime = lastWorkStatus.LastRestoreTime;
+            statusInfo.lastBackupSize = lastWorkStatus.LastBackupSize;
+            statusInfo.lastBackupStatus = lastWorkStatus.LastBackupStatus;
+            statusInfo.nextScheduledBackupTime = lastWorkStatus.NextScheduleBackupTime;
+            statusInfo.lastScheduledBackupTime = lastWorkStatus.LastScheduledBackupTime;
+            statusInfo.scheduledBackupStatus = lastWorkStatus.ScheduledBackupStatus;
+            statusInfo.lastRestoreStatus = lastWorkStatus.LastRestoreStatus;
         }
 
-        public static void UpdateCurrentStatus(this StatusInfo stausInfo,
+        public static void UpdateCurrentStatus(this StatusInfo statusInfo,
             string processMessage,
             string statusMessage,
             WorkType workType,
@@ -102,16 +102,16 @@ namespace HPOnlineBackupManager
             string filesTransferStatus
             )
         {
-            stausInfo.statusMessage = statusMessage;
+            statusInfo.statusMessage = statusMessage;
             if (percentage >= 0)
             {
-                stausInfo.percentageComplete = percentage;
+                statusInfo.percentageComplete = percentage;
             }
-            stausInfo.workStatus = workStatus;
-            stausInfo.workType = workType;
-            stausInfo.progressMessage = processMessage;
-            stausInfo.estimatedTimeofCompletion = estimatedtimeofcompletion;
-            stausInfo.filesTransferStatus = filesTransferStatus;
+            statusInfo.workStatus = workStatus;
+            statusInfo.workType = workType;
+            statusInfo.progressMessage = processMessage;
+            statusInfo.estimatedTimeofCompletion = estimatedtimeofcompletion;
+            statusInfo.filesTransferStatus = filesTransferStatus;
         }
         #endregion
 
@@ -246,7 +246,7 @@ namespace HPOnlineBackupManager
             OnlineStorageList onlineStorageList = new OnlineStorageList();
             try
             {
-                string keyInfo = string.Empty;
+                string key = string.Empty;
                 long fileSize = 0;
                 AmazonS3 amazonS3 = new AmazonS3(accessKey, secretKey);
                 bucketName = GetBucketName(accessKey, secretKey, bucketName, false);
@@ -262,12 +262,12 @@ namespace HPOnlineBackupManager
                         keyList = bgResp.KeyList;
                         foreach (S3ObjectInfo keyObj in keyList)
                         {
-                            keyInfo = keyObj.Key;
+                            key = keyObj.Key;
                             fileSize = Convert.ToInt64(Math.Round(keyObj.Size / 1024.0));
                             try
                             {
                                 // update the Folder with size
-                                keyComponents = keyInfo.Split(SlashSymbol.ToCharArray());
+                                keyComponents = key.Split(SlashSymbol.ToCharArray());
                                 if (keyComponents.Length > 3 && keyComponents[2].Equals(Properties.Resources.users,StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     onlineStorageList.AddtoList(keyComponents[3], fileSize);
@@ -293,24 +293,23 @@ namespace HPOnlineBackupManager
 
         public static string GetFormatedSize(long size)
         {
-            double s;
+            double sizeInBytes;
             double giga;
             double mega;
             string strSize;
             try
             {
-                s = (size * 1024.0);
+                sizeInBytes = (size * 1024.0);
                 giga = Math.Pow(1024, 3);
                 mega = Math.Pow(1024, 2);
 
-                if (s >= giga)
+                if (sizeInBytes >= giga)
                 {
-                    double s1 = Math.Round(s / giga, 2);
-                    strSize = s1.ToString() + Properties.Resources.gigaBytes;
+                    strSize = Math.Round(sizeInBytes / giga, 2).ToString() + Properties.Resources.gigaBytes;
                 }
-                else if (s >= mega)
+                else if (sizeInBytes >= mega)
                 {
-                    strSize = Math.Round(s / mega, 2).ToString() + Properties.Resources.megaBytes;
+                    strSize = Math.Round(sizeInBytes / mega, 2).ToString() + Properties.Resources.megaBytes;
                 }
                 else
                 {
@@ -333,9 +332,9 @@ namespace HPOnlineBackupManager
             try
             {
                 // Protected with this machine's key store, which the service and the console share
-                Byte[] value = ASCIIEncoding.Unicode.GetBytes(secretKey);
+                Byte[] secretKeyBytes = ASCIIEncoding.Unicode.GetBytes(secretKey);
                 string encryptedSecretKey = Convert.ToBase64String(
-                    ProtectedData.Protect(value, null, DataProtectionScope.LocalMachine));
+                    ProtectedData.Protect(secretKeyBytes, null, DataProtectionScope.LocalMachine));
 
                 return encryptedSecretKey;
             }
@@ -369,9 +368,9 @@ namespace HPOnlineBackupManager
                 TDESProvider.Key = byMD5Hash;
                 TDESProvider.Mode = CipherMode.ECB;
 
-                Byte[] value = Convert.FromBase64String(encryptedKey);
+                Byte[] encryptedBytes = Convert.FromBase64String(encryptedKey);
                 string decryptedSecretKey = ASCIIEncoding.Unicode.GetString(
-                   TDESProvider.CreateDecryptor().TransformFinalBlock(value, 0, value.Length));
+                   TDESProvider.CreateDecryptor().TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length));
 
                 return decryptedSecretKey;
             }
@@ -383,7 +382,7 @@ namespace HPOnlineBackupManager
 
         public static void RemoveConfigFiles()
         {
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             try
             {
                 WHSInfoClass whsInfo = new WHSInfoClass();
@@ -391,7 +390,7 @@ namespace HPOnlineBackupManager
                 IApplicationFolder appfolder = whsInfo.GetApplicationFolder(appGuid);
 
                 string workingPath = appfolder.Path + "\\" + BackupUtils.HpOnlineBackup;
-                hpWebLog.Info(workingPath);
+                hpLog.Info(workingPath);
                 if (Directory.Exists(workingPath))
                 {
                     Directory.Delete(workingPath, true);
@@ -399,7 +398,7 @@ namespace HPOnlineBackupManager
             }
             catch (Exception e)
             {
-                hpWebLog.Info(e.Message);
+                hpLog.Info(e.Message);
                 throw;
             }
         }
@@ -416,7 +415,7 @@ namespace HPOnlineBackupManager
 
         public static void initRemoting(string clientConfig,bool isScheduleBackup)
         {
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             try
             {
                 IDictionary serverPropsAndSettings = new Hashtable();
@@ -428,16 +427,16 @@ namespace HPOnlineBackupManager
                 serverPropsAndSettings["typeFilterLevel"] = "Low";
                 if (channelNode.Attributes["exclusiveAddressUse"] != null)
                 {
-                    serverPropsAndSettings["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value.ToString();
+                    serverPropsAndSettings["exclusiveAddressUse"] = channelNode.Attributes["exclusiveAddressUse"].Value;
                 }
 
                 if (channelNode.Attributes["authorizedGroup"] != null)
                 {
-                    if((channelNode.Attributes["authorizedGroup"].Value.ToString() == "Everyone") && !isScheduleBackup)
+                    if((channelNode.Attributes["authorizedGroup"].Value == "Everyone") && !isScheduleBackup)
                     {
                         string everyone = GetTranslationForUserEveryoneFromSID();
                         if(string.IsNullOrEmpty(everyone))
-                            hpWebLog.Error("Unable to get translation for group \"Everyone\"");
+                            hpLog.Error("Unable to get translation for group \"Everyone\"");
                         serverPropsAndSettings["authorizedGroup"] = everyone;
                     }
                 }
@@ -470,7 +469,7 @@ namespace HPOnlineBackupManager
             StringBuilder sDomainName = new StringBuilder();
             uint dwDomainName = (uint) sDomainName.Capacity;
             
-            DrataNia.HpAppLog hpWebLog = new DrataNia.HpAppLog(LogSource);
+            DrataNia.HpAppLog hpLog = new DrataNia.HpAppLog(LogSource);
             
             SID_NAME_USE eUse;
             
