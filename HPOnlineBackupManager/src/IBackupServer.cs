@@ -5,13 +5,11 @@ namespace HPOnlineBackupManager
     /// <summary>
     /// Enum for Server Work Type
     /// </summary>
-    public enum WorkType { Backup, PauseBackup, ScheduleBackup, PauseScheduleBackup, Restore, CancelBackup, CancelScheduleBackup, CancelRestore, Error, None,
-        BACKUP = Backup, ScheduledBackup = ScheduleBackup, SCHEDULED_BACKUP = ScheduleBackup, PendingBackup = PauseBackup, Pause = PauseBackup, PendingScheduledBackup = PauseScheduleBackup, PausedScheduledBackup = PauseScheduleBackup, RESTORE = Restore,
-        CANCEL_BACKUP = CancelBackup, BackupStopped = CancelBackup, CancelScheduledBackup = CancelScheduleBackup, CANCEL_SCHEDULED_BACKUP = CancelScheduleBackup, ScheduleBackupStopped = CancelScheduleBackup, CANCEL_RESTORE = CancelRestore, RestoreStopped = CancelRestore };
+    public enum WorkType { Backup, PauseBackup, ScheduleBackup, PauseScheduleBackup, Restore, CancelBackup, CancelScheduleBackup, CancelRestore, Error, None };
     /// <summary>
     /// Enum for Server Work Status
     /// </summary>
-    public enum WorkStatus { Idle, Busy, COMPLETED = Idle, Stopped = Idle, BUSY = Busy, Running = Busy };
+    public enum WorkStatus { Idle, Busy };
 
     /// <summary>
     /// Remoting contract: every command that starts work returns a StatusInfo snapshot of the

@@ -83,12 +83,12 @@ namespace HPOnlineBackupService
                 StatusInfo statusInfo = getCurrentStatus();
                 // Work starts only when nothing is running. Otherwise the busy status built by
                 // getCurrentStatus is returned unchanged, so the caller sees what is blocking it.
-                if (statusInfo.workStatus == WorkStatus.COMPLETED)
+                if (statusInfo.workStatus == WorkStatus.Idle)
                 {
                     backupServerManager.StartBackup(ShareInfo);
                     // The status is marked busy after the start call, so the returned object
                     // describes the newly requested backup rather than the earlier idle state.
-                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg,WorkType.BACKUP);
+                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg,WorkType.Backup);
                 }
                 return statusInfo;
             }
@@ -102,12 +102,12 @@ namespace HPOnlineBackupService
 
        public void CancelBackup()
         {
-            backupServerManager.CancelProcess(WorkType.CANCEL_BACKUP);
+            backupServerManager.CancelProcess(WorkType.CancelBackup);
         }
 
         public void CancelScheduledBackup()
         {
-            backupServerManager.CancelProcess(WorkType.CANCEL_SCHEDULED_BACKUP);
+            backupServerManager.CancelProcess(WorkType.CancelScheduleBackup);
         }
 
         public StatusInfo StartScheduledBackup()
@@ -115,11 +115,11 @@ namespace HPOnlineBackupService
             try
             {
                 StatusInfo statusInfo = getCurrentStatus();
-                if (statusInfo.workStatus == WorkStatus.COMPLETED)
+                if (statusInfo.workStatus == WorkStatus.Idle)
                 {
                     backupServerManager.StartScheduledBackup();
 
-                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg, WorkType.SCHEDULED_BACKUP);
+                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg, WorkType.ScheduleBackup);
                     // The pending flag is cleared only once a scheduled backup has actually been
                     // started.
                     BackupServerManager.isScheduleBackupPending = false;
@@ -148,10 +148,10 @@ namespace HPOnlineBackupService
             StatusInfo statusInfo = getCurrentStatus();
             try
             {
-                if (statusInfo.workStatus == WorkStatus.COMPLETED)
+                if (statusInfo.workStatus == WorkStatus.Idle)
                 {
                     backupServerManager.StartRestore(keysList, size);
-                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg, WorkType.RESTORE);
+                    SetStatusBusy(statusInfo, Properties.Resources.checkRequestMsg, WorkType.Restore);
                     
                 }
                 return statusInfo;          
@@ -163,7 +163,7 @@ namespace HPOnlineBackupService
         }
 
         /// <summary>
-        /// Builds a fresh snapshot each call. Only BACKUP, SCHEDULED_BACKUP and RESTORE fill in
+        /// Builds a fresh snapshot each call. Only Backup, ScheduleBackup and Restore fill in
         /// busy details; any other busy work type (paused, cancelling) is marked busy only.
         /// </summary>
         private StatusInfo getCurrentStatus()
@@ -172,22 +172,22 @@ namespace HPOnlineBackupService
 
             if (! backupServerManager.IsBusy())
             {
-                statusInfo.workStatus = WorkStatus.COMPLETED;
+                statusInfo.workStatus = WorkStatus.Idle;
             }
             else
             {
-                statusInfo.workStatus = WorkStatus.BUSY;
+                statusInfo.workStatus = WorkStatus.Busy;
                 WorkType workType = backupServerManager.workType;
 
-                if (workType == WorkType.BACKUP)
+                if (workType == WorkType.Backup)
                 {
                     SetStatusBusy(statusInfo, Properties.Resources.backupInProgressMsg, workType);
                 }
-                else if (workType == WorkType.SCHEDULED_BACKUP)
+                else if (workType == WorkType.ScheduleBackup)
                 {
                     SetStatusBusy(statusInfo, Properties.Resources.schBackupInProgressMsg, workType);
                 }
-                else if (workType == WorkType.RESTORE)
+                else if (workType == WorkType.Restore)
                 {
                     SetStatusBusy(statusInfo, Properties.Resources.restoreInProgressMsg, workType);
                 }
@@ -202,14 +202,14 @@ namespace HPOnlineBackupService
                      
             statusInfo.progressMessage = processMessage;
             statusInfo.statusMessage = processMessage;
-            statusInfo.workStatus = WorkStatus.BUSY;
+            statusInfo.workStatus = WorkStatus.Busy;
             statusInfo.workType = workType;
         }
 
 
         public void CancelRestore()
         {
-            backupServerManager.CancelProcess(WorkType.CANCEL_RESTORE);
+            backupServerManager.CancelProcess(WorkType.CancelRestore);
         }
 
         /// <summary>

@@ -263,7 +263,7 @@ namespace HPOnlineBackupService
 			{
 				if (workType == WorkType.Backup)
 					statusMessage = Properties.Resources.backupInProgressMsg;
-				else if (workType == WorkType.ScheduledBackup)
+				else if (workType == WorkType.ScheduleBackup)
 					statusMessage = Properties.Resources.schBackupInProgressMsg;
 				else if (workType == WorkType.Restore)
 					statusMessage = Properties.Resources.restoreInProgressMsg;
@@ -313,7 +313,7 @@ namespace HPOnlineBackupService
 			{
 				// A worker paused in PauseTask is blocked on waitHandle and cannot see
 				// CancellationPending. Setting the handle wakes it so the cancel check can run.
-				if (workType == WorkType.PendingBackup || workType == WorkType.PendingScheduledBackup)
+				if (workType == WorkType.PauseBackup || workType == WorkType.PauseScheduleBackup)
 				{
 					DisposeTimer();
 					waitHandle.Set();
@@ -356,7 +356,7 @@ namespace HPOnlineBackupService
 		public void StartScheduledBackup()
 		{
 			backupSize = 0;
-			workType = WorkType.ScheduledBackup;
+			workType = WorkType.ScheduleBackup;
 			StartBackGroundWorker();
 
 			// The pending flag is cleared and a Pending status is saved right after the worker
@@ -415,7 +415,7 @@ namespace HPOnlineBackupService
 		{
 			statusInfo.progressMessage = processMessage;
 			statusInfo.statusMessage = processMessage;
-			statusInfo.workStatus = WorkStatus.Running;
+			statusInfo.workStatus = WorkStatus.Busy;
 			statusInfo.workType = workType;
 		}
 
@@ -517,7 +517,7 @@ namespace HPOnlineBackupService
 			fileName = string.Empty;
 			filesTransferStatus = string.Empty;
 			stopWorking = false;
-			workStatus = WorkStatus.Running;
+			workStatus = WorkStatus.Busy;
 
 			LoadSettings();
 
@@ -539,7 +539,7 @@ namespace HPOnlineBackupService
 			
 			overwriteFlag = backupSettings.OverwriteFlag;
 
-			if (workType == WorkType.ScheduledBackup)
+			if (workType == WorkType.ScheduleBackup)
 			{
 				scheduledShares = backupSettings.ScheduleShares;
 				strScheduleEndTime = backupSettings.ScheduleEndTime;
@@ -566,7 +566,7 @@ namespace HPOnlineBackupService
 			if (IsCancelPending(e) || stopWorking)
 				return;
 
-			if (workType == WorkType.Backup || workType == WorkType.ScheduledBackup)
+			if (workType == WorkType.Backup || workType == WorkType.ScheduleBackup)
 			{
 				SendInfotoClient(string.Empty, Properties.Resources.bucketCreationMsg);
 			}
@@ -584,7 +584,7 @@ namespace HPOnlineBackupService
 				return;
 
 			//if work type is scheduled backup do scheduled backup
-			if (workType == WorkType.ScheduledBackup)
+			if (workType == WorkType.ScheduleBackup)
 			{
 				DoScheduledBackup(e);
 			}
@@ -844,7 +844,7 @@ namespace HPOnlineBackupService
 				//Backup started - Info to client
 				SendInfotoClient(Properties.Resources.backupStartedMsg, string.Empty);
 			}
-			else if (workType == WorkType.ScheduledBackup)
+			else if (workType == WorkType.ScheduleBackup)
 			{
 				//Scheudled Backup started - Info to client
 				SendInfotoClient(Properties.Resources.schBackupStartedMsg, string.Empty);
@@ -865,7 +865,7 @@ namespace HPOnlineBackupService
 				UploadShare(shareFolder, e);
 
 				//To stop scheduled backup at the given time
-				if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
+				if (workType == WorkType.ScheduleBackup && IsEndTimeforScheduledBackup())
 				{
 					// The end time message becomes the result, and on success the completion
 					// handler shows it in place of the normal completed message.
@@ -932,7 +932,7 @@ namespace HPOnlineBackupService
 		{
 			if (backgroundWorker.CancellationPending)
 			{
-				if (workType == WorkType.CancelBackup || workType == WorkType.CancelScheduledBackup || workType == WorkType.CancelRestore)
+				if (workType == WorkType.CancelBackup || workType == WorkType.CancelScheduleBackup || workType == WorkType.CancelRestore)
 				{
 					SendInfotoClient(string.Empty, string.Empty);
 					e.Cancel = true;
@@ -955,7 +955,7 @@ namespace HPOnlineBackupService
 					return;
 
 				//To stop scheduled backup at the given time
-				if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
+				if (workType == WorkType.ScheduleBackup && IsEndTimeforScheduledBackup())
 				{
 					e.Result = Properties.Resources.schBackupEndTimeReachedMsg;
 					return;
@@ -965,7 +965,7 @@ namespace HPOnlineBackupService
 				foreach (DirectoryInfo subFolder in dir.GetDirectories())
 				{
 					//To stop scheduled backup at the given time
-					if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
+					if (workType == WorkType.ScheduleBackup && IsEndTimeforScheduledBackup())
 					{
 						e.Result = Properties.Resources.schBackupEndTimeReachedMsg;
 						return;
@@ -985,7 +985,7 @@ namespace HPOnlineBackupService
 						return;
 
 					//To stop scheduled backup at the given time
-					if (workType == WorkType.ScheduledBackup && IsEndTimeforScheduledBackup())
+					if (workType == WorkType.ScheduleBackup && IsEndTimeforScheduledBackup())
 					{
 						e.Result = Properties.Resources.schBackupEndTimeReachedMsg;
 						return;
@@ -1131,16 +1131,16 @@ namespace HPOnlineBackupService
 		private void ResumeTask()
 		{
 			string progressMessage = string.Empty;
-			if (workType == WorkType.PendingBackup)
+			if (workType == WorkType.PauseBackup)
 			{
 				workType = WorkType.Backup;
 				progressMessage = Properties.Resources.backupResumedMsg;
 				SendInfotoClient(progressMessage, progressMessage);
 				waitHandle.Set();
 			}
-			else if (workType == WorkType.PendingScheduledBackup)
+			else if (workType == WorkType.PauseScheduleBackup)
 			{
-				workType = WorkType.ScheduledBackup;
+				workType = WorkType.ScheduleBackup;
 				progressMessage = Properties.Resources.schBackupResumedMsg;
 				SendInfotoClient(progressMessage, progressMessage);
 				waitHandle.Set();
@@ -1157,12 +1157,12 @@ namespace HPOnlineBackupService
 			if (workType == WorkType.Backup)
 			{
 				status = Properties.Resources.backupPausedMsg;
-				workType = WorkType.PendingBackup;
+				workType = WorkType.PauseBackup;
 			}
-			else if (workType == WorkType.ScheduledBackup)
+			else if (workType == WorkType.ScheduleBackup)
 			{
 				status = Properties.Resources.schBackupPausedMsg;
-				workType = WorkType.PendingScheduledBackup;
+				workType = WorkType.PauseScheduleBackup;
 			}
 			
 			SendInfotoClient(status, status);
@@ -1285,7 +1285,7 @@ namespace HPOnlineBackupService
 					lastWorkStatus.LastBackupSize = lastBackupSize.ToString();
 					lastWorkStatus.LastBackupTime = currentTime;
 				}
-				else if (workType == WorkType.CancelScheduledBackup)
+				else if (workType == WorkType.CancelScheduleBackup)
 				{
 					progressMessage = Properties.Resources.schBackupCanceledMsg;
 					lastWorkStatus.LastBackupStatus = progressMessage;
@@ -1320,7 +1320,7 @@ namespace HPOnlineBackupService
 					lastWorkStatus.LastBackupTime = currentTime;
 					progressMessage = Properties.Resources.errorInBackupMsg + e.Error.Message;
 				}
-				else if (workType == WorkType.ScheduledBackup)
+				else if (workType == WorkType.ScheduleBackup)
 				{
 					lastWorkStatus.LastBackupStatus = Properties.Resources.errorMsg;
 					lastWorkStatus.LastBackupSize = lastBackupSize.ToString();
@@ -1337,7 +1337,7 @@ namespace HPOnlineBackupService
 			else
 			{
 				//Success
-				if (workType == WorkType.Backup || workType == WorkType.ScheduledBackup)
+				if (workType == WorkType.Backup || workType == WorkType.ScheduleBackup)
 				{
 					lastWorkStatus.LastBackupSize = lastBackupSize.ToString();
 					if (isTaskCompletedWithErrors)
@@ -1354,7 +1354,7 @@ namespace HPOnlineBackupService
 					else
 						progressMessage = Properties.Resources.backupCompletedMsg;
 				}
-				else if (workType == WorkType.ScheduledBackup)
+				else if (workType == WorkType.ScheduleBackup)
 				{
 					if (isTaskCompletedWithErrors)
 						progressMessage = Properties.Resources.comWithErrorsMsg;
@@ -1419,8 +1419,8 @@ namespace HPOnlineBackupService
 			if (isScheduleBackupPending && !IsBusy())
 			{
 				StatusInfo statusInfo = new StatusInfo();
-				statusInfo.workStatus = WorkStatus.Stopped;
-				SetPendingScheduleStatus(statusInfo, Properties.Resources.checkRequestMsg, WorkType.ScheduledBackup);
+				statusInfo.workStatus = WorkStatus.Idle;
+				SetPendingScheduleStatus(statusInfo, Properties.Resources.checkRequestMsg, WorkType.ScheduleBackup);
 				StartScheduledBackup();
 			}
 		}
@@ -1489,7 +1489,7 @@ namespace HPOnlineBackupService
 		private void ClearStatusInfo()
 		{
 			workType = WorkType.None;
-			workStatus = WorkStatus.Stopped;
+			workStatus = WorkStatus.Idle;
 			percentageComplete = 0;
 			estimatedCompletionTime = 0;
 			fileName = string.Empty;
@@ -1508,7 +1508,7 @@ namespace HPOnlineBackupService
 			{
 				estimatedCompletionTime = (long)e.UserState;
 
-				if (workType == WorkType.Backup || workType == WorkType.ScheduledBackup)
+				if (workType == WorkType.Backup || workType == WorkType.ScheduleBackup)
 				{
 					// During a backup, an ETA of 0 is shown as unknown (-1).
 					if (estimatedCompletionTime == 0)

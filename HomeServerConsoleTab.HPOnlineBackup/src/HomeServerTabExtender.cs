@@ -262,7 +262,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
             {
                 // While work runs, the progress bar is shown and Backup and Restore are locked.
                 // Otherwise the progress display is reset to empty.
-                if (statusInfo.workStatus == WorkStatus.Running)
+                if (statusInfo.workStatus == WorkStatus.Busy)
                 {
                     pbProgress.Visible = true;
                     EnableBackup(false);
@@ -287,7 +287,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
         {
             // The stop link is clickable only while work is running or paused. For the "stopped"
             // types it keeps its text but is disabled.
-            if ((workType == WorkType.Backup) || (workType == WorkType.ScheduledBackup) || (workType == WorkType.Restore) || (workType == WorkType.Pause) || (workType == WorkType.PausedScheduledBackup))
+            if ((workType == WorkType.Backup) || (workType == WorkType.ScheduleBackup) || (workType == WorkType.Restore) || (workType == WorkType.PauseBackup) || (workType == WorkType.PauseScheduleBackup))
                 lnkStop.Enabled = true;
             else
                 lnkStop.Enabled = false;
@@ -295,19 +295,19 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
 
             // lnkStop_LinkClicked chooses which cancel call to make by comparing this text. The
             // text set here and the comparisons there must use the same resource strings.
-            if ((workType == WorkType.Backup) || (workType == WorkType.BackupStopped) || (workType == WorkType.Pause))
+            if ((workType == WorkType.Backup) || (workType == WorkType.CancelBackup) || (workType == WorkType.PauseBackup))
             {
                 lnkStop.Text = stopBackup;
                 return;
             }
 
-            if ((workType == WorkType.ScheduledBackup) || (workType == WorkType.ScheduleBackupStopped) || (workType == WorkType.PausedScheduledBackup))
+            if ((workType == WorkType.ScheduleBackup) || (workType == WorkType.CancelScheduleBackup) || (workType == WorkType.PauseScheduleBackup))
             {
                 lnkStop.Text = stopSchBackup;
                 return;
             }
 
-            if ((workType == WorkType.Restore) || (workType == WorkType.RestoreStopped))
+            if ((workType == WorkType.Restore) || (workType == WorkType.CancelRestore))
             {
                 lnkStop.Text = stopRestore;
                 return;
@@ -362,7 +362,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 return;
             }
 
-            if (workType == WorkType.ScheduledBackup)
+            if (workType == WorkType.ScheduleBackup)
             {
                 lblWorkType.Text = Properties.Resources.schBackupRunning;
                 return;
@@ -374,31 +374,31 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.HPOnlineBackup
                 return;
             }
 
-            if (workType == WorkType.BackupStopped)
+            if (workType == WorkType.CancelBackup)
             {
                 lblWorkType.Text = Properties.Resources.stoppingBackup;
                 return;
             }
 
-            if (workType == WorkType.ScheduleBackupStopped)
+            if (workType == WorkType.CancelScheduleBackup)
             {
                 lblWorkType.Text = Properties.Resources.stoppingSchBackup;
                 return;
             }
 
-            if (workType == WorkType.RestoreStopped)
+            if (workType == WorkType.CancelRestore)
             {
                 lblWorkType.Text = Properties.Resources.stoppingRestore;
                 return;
             }
 
-            if (workType == WorkType.Pause)
+            if (workType == WorkType.PauseBackup)
             {
                 lblWorkType.Text = pauseBackup;
                 return;
             }
 
-            if (workType == WorkType.PausedScheduledBackup)
+            if (workType == WorkType.PauseScheduleBackup)
             {
                 lblWorkType.Text = pauseSchBackup;
                 return;
